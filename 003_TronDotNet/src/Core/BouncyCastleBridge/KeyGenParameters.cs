@@ -1,0 +1,12 @@
+using Org.BouncyCastle.Crypto.Parameters;
+using static TronDotNet.Core.BouncyCastleBridge.SeededRandom;
+
+namespace TronDotNet.Core.BouncyCastleBridge
+{
+    internal sealed class KeyGenParameters : ECKeyGenerationParameters
+    {
+        internal KeyGenParameters(byte[] sw) : base(new Secp256k1DomainParameters(), CreateSeeded(sw))
+        {
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using System.Text;
+
+using Org.BouncyCastle.Crypto.Digests;
+
+namespace TronDotNet.Core.Encoding
+{
+    using PureKeccak = KeccakDigest;
+    class Keccak256Digest : PureKeccak
+    {
+        /// <summary>
+        /// Keccak with 256-bit output, without SHA-3 padding.
+        /// </summary>
+        internal Keccak256Digest() : base(256) { }
+    }
+}
