@@ -1,6 +1,6 @@
 namespace BusinessObjects;
 
-using BusinessObjects.BusinessObjects;
+using global::BusinessObjects.BusinessObjects;
 
 /// <summary>
 /// GetBots includes retired bots only when showRetired is true.

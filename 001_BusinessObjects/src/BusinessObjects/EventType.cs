@@ -1,0 +1,6 @@
+namespace BusinessObjects.BusinessObjects;
+
+public class EventType
+{
+	public const EnumEventTypes News = EnumEventTypes.NewsEventType;
+}

@@ -1,0 +1,5 @@
+namespace BusinessObjects.BusinessObjects;
+
+public class TradingParameters
+{
+}
