@@ -1,6 +1,5 @@
 using System;
 using Autofac;
-using BusinessLogic.Dto.Base;
 using BusinessObjects;
 using BusinessObjects.BusinessObjects;
 using Microsoft.AspNetCore.Authorization;

@@ -1,0 +1,6 @@
+namespace BusinessObjects;
+
+public enum EntitiesEnum
+{
+    Account
+}

@@ -1,0 +1,10 @@
+namespace BusinessLogic.Repo.Domain;
+
+public class DBAccount
+{
+    public virtual int Id { get; set; }
+
+    public virtual string Description { get; set; }
+
+    public virtual bool Retired { get; set; }
+}

@@ -1,0 +1,14 @@
+namespace BusinessLogic;
+
+public class UserToken
+{
+    public string access_token { get; set; }
+
+    public string token_type { get; set; }
+
+    public int expires_in { get; set; }
+
+    public string userName { get; set; }
+
+    public string privilege { get; set; }
+}
