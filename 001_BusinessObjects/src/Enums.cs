@@ -15,7 +15,11 @@ public enum AlertType
 	KDbSpot,
 	KDbFutures,
 	Mt5Price,
-	News
+	News,
+	PriceMarkFutures,
+	FundingRate,
+	PriceLast,
+	VolumeLast
 }
 
 public enum EnumRisk

@@ -117,7 +117,7 @@ namespace DallaVik
 			try
 			{
 				await _parent.SendTelegramMessageAsync(message);
-				await _parent.Unsubscribe(this, testOnly: true);
+				await _parent.Unsubscribe(this, full: true);
 			}
 			catch (Exception e)
 			{

@@ -14,6 +14,7 @@ using CryptoExchange.Net.SharedApis;
 using DallaVik.CryptoExchanges;
 using Kucoin.Net.Clients;
 using Kucoin.Net.Enums;
+using AccountType = Kucoin.Net.Enums.AccountType;
 using Kucoin.Net.Objects.Options;
 using Kucoin.Net.Objects.Models.Futures;
 using Kucoin.Net.Objects.Models.Spot;
@@ -154,7 +155,7 @@ namespace DallaVik
         /// Returns ("online", "") or ("offline", reason). A failure also sets the API-limit flag,
         /// so IsOnlineActive reports offline until a later call succeeds.
         /// </summary>
-        public async Task<(string status, string error)> CheckHealthAsync()
+        public async Task<(string status, string message)> CheckHealthAsync()
         {
             // Test KuCoin Spot API with a lightweight authenticated call
             if (_kucoinClient == null)
@@ -324,7 +325,7 @@ namespace DallaVik
                         pos.Comment = p.Id;
 
                         if (_alertService != null)
-                            await _alertService.SubscribeAlert(new KuCoinAlert(AlertType.FuturesOrder, pos.Symbol, p.Price ?? 0, (short)p.Side, _alertService, p.Id));
+                            await _alertService.SubscribeAlert(new KuCoinAlert(AlertType.KFutures, pos.Symbol, p.Price ?? 0, (short)p.Side, _alertService, p.Id), false);
 
                         AssignAccountAndAdd(_kucoinAccount, positions, pos);
                     }
@@ -397,7 +398,7 @@ namespace DallaVik
                             pos.Profit = Convert.ToDouble(p.Quantity * p.Price.Value);
 
                         if (_alertService != null)
-                            await _alertService.SubscribeAlert(new KuCoinAlert(AlertType.Spot, p.Symbol, p.Price ?? 0, (short)p.Side, _alertService, p.Id));
+                            await _alertService.SubscribeAlert(new KuCoinAlert(AlertType.KSpot, p.Symbol, p.Price ?? 0, (short)p.Side, _alertService, p.Id), false);
 
                         AssignAccountAndAdd(_kucoinAccount, positions, pos);
                     }

@@ -3,6 +3,7 @@ using BusinessObjects.BusinessObjects;
 using CryptoExchange.Net.Objects;
 using HyperLiquid.Net.Clients;
 using HyperLiquid.Net.Enums;
+using SymbolType = HyperLiquid.Net.Enums.SymbolType;
 using HyperLiquid.Net.Objects.Models;
 using System.Collections.Concurrent;
 using BusinessLogic;

@@ -33,7 +33,7 @@ namespace DallaVik.CryptoExchanges
         /// </summary>
         public bool IsOnlineActive() => true;
 
-        public Task<(string health, string message)> CheckHealthAsync() =>
+        public Task<(string status, string message)> CheckHealthAsync() =>
             _market.CheckHealthAsync();
 
         /// <summary>
@@ -69,11 +69,11 @@ namespace DallaVik.CryptoExchanges
         /// Never calls the exchange; it always returns failure so that callers do not treat the
         /// operation as done.
         /// </summary>
-        public Task<(bool success, string message)> ReducePositionTwiceAsync(
+        public Task<(bool Success, string Message)> ReducePositionTwiceAsync(
             string symbol, decimal currentQuantity, bool isCrossMargin, int leverage) =>
             Task.FromResult((false, _accountOpsUnsupported));
 
-        public Task<(bool success, string message)> CloseLimitOrderAsync(string orderId) =>
+        public Task<(bool Success, string Message)> CloseLimitOrderAsync(string orderId) =>
             Task.FromResult((false, _accountOpsUnsupported));
     }
 }

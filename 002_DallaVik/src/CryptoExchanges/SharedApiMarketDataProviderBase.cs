@@ -135,7 +135,7 @@ public abstract class SharedApiMarketDataProviderBase : IMarketDataProvider
         };
     }
 
-    public async Task<(string Status, string Message)> CheckHealthAsync()
+    public async Task<(string status, string message)> CheckHealthAsync()
     {
         if (!EnsureClient())
         {

@@ -1,0 +1,48 @@
+// Stand-in stub of AutoMapper's configuration (profiles, CreateMap, MapperConfiguration), not the
+// real library.
+using Microsoft.Extensions.Logging;
+
+namespace AutoMapper;
+
+public interface IMapperConfigurationExpression
+{
+    void AddProfile(Profile profile);
+}
+
+public interface IMappingExpression<TSource, TDestination>
+{
+    /// <summary>Registers the map the other way too.</summary>
+    IMappingExpression<TDestination, TSource> ReverseMap();
+}
+
+/// <summary>A set of maps; a subclass calls CreateMap in its constructor.</summary>
+public abstract class Profile
+{
+    internal HashSet<(Type Source, Type Destination)> Maps { get; } = new();
+
+    public IMappingExpression<TSource, TDestination> CreateMap<TSource, TDestination>()
+    {
+        Maps.Add((typeof(TSource), typeof(TDestination)));
+        return new MappingExpression<TSource, TDestination>(this);
+    }
+
+    private sealed class MappingExpression<TSource, TDestination>(Profile profile) : IMappingExpression<TSource, TDestination>
+    {
+        public IMappingExpression<TDestination, TSource> ReverseMap() => profile.CreateMap<TDestination, TSource>();
+    }
+}
+
+public class MapperConfiguration : IMapperConfigurationExpression
+{
+    internal HashSet<(Type Source, Type Destination)> Maps { get; } = new();
+
+    /// <summary>The logger factory is taken and not used by the stand-in.</summary>
+    public MapperConfiguration(Action<IMapperConfigurationExpression> configure, ILoggerFactory loggerFactory)
+    {
+        configure(this);
+    }
+
+    void IMapperConfigurationExpression.AddProfile(Profile profile) => Maps.UnionWith(profile.Maps);
+
+    public IMapper CreateMapper() => new Mapper(this);
+}
