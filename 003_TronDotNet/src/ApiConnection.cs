@@ -30,11 +30,16 @@ namespace TronDotNet
         /// Always ends in a slash, so callers pass paths without a leading slash, for example
         /// "v1/accounts/...". Yields null for an undefined enum value, and the request URL is then
         /// the bare path.
+        /// The environment variable TRONGRID_URL, when set, points every network at that host
+        /// instead, such as the local stand-in; unset, the real TronGrid hosts are used.
         /// </summary>
         public static String? DomainUrl
         {
             get
             {
+                String? url = Environment.GetEnvironmentVariable("TRONGRID_URL");
+                if (!String.IsNullOrEmpty(url))
+                    return url.TrimEnd('/') + "/";
                 switch (Network)
                 {
                     case Networks.Mainnet:

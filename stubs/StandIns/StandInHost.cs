@@ -17,6 +17,7 @@ public static class StandInHost
         var app = builder.Build();
         var dataDir = app.Configuration["DataDir"] ?? Path.Combine(AppContext.BaseDirectory, "data");
         app.MapGet("/", () => "stand-ins");
+        TronGrid.Map(app, dataDir);
         return app;
     }
 }

@@ -14,7 +14,7 @@ namespace TronDotNet.Core.BouncyCastleBridge
 
         internal EcdsaSigner Initialize(PrivateKey2 pk) => ((System.Func<EcdsaSigner>)(() => { Init(true, pk); return this; })).Invoke();
 
-        internal string SignHex(byte[] d) => string.Join(string.Empty, GenerateSignature(d.InvertBytes()).Select(x => ToHexString(x.ToByteArrayUnsigned())));
+        internal string SignHex(byte[] d) => string.Join(string.Empty, GenerateSignature(d.InvertBytes()).Select(x => x.ToByteArrayUnsigned().ToHexString()));
 
         internal byte[][] SignToByteArrays(byte[] d) => GenerateSignature(d.InvertBytes()).Select(x => x.ToByteArrayUnsigned()).ToArray();
     }

@@ -14,6 +14,6 @@ namespace TronDotNet.Core.Encoding
 
         internal static byte Invert(this byte d) => (byte)(0xff - d);
 
-        internal static int FindAddressIndex(this string cn) { var ad = Decode(cn).Select(c => c.Invert()).ToArray(); for (int i = 1; i < Tables.Length; ++i) if (Tables[(int)NetworkId][i].Skip(2).SequenceEqual(ad)) return i; return -1; }
+        internal static int FindAddressIndex(this string cn) { var ad = Decode(cn).Select(c => c.Invert()).ToArray(); for (int i = 1; i < Tables[(int)NetworkId].Length; ++i) if (Tables[(int)NetworkId][i].Skip(2).SequenceEqual(ad)) return i; return -1; }
     }
 }
