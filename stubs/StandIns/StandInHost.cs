@@ -18,6 +18,7 @@ public static class StandInHost
         var dataDir = app.Configuration["DataDir"] ?? Path.Combine(AppContext.BaseDirectory, "data");
         app.MapGet("/", () => "stand-ins");
         Licensing.Map(app);
+        TronGrid.Map(app, dataDir);
         return app;
     }
 }
