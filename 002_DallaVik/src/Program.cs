@@ -42,6 +42,8 @@ public class Program
             container.RegisterInstance(jwt);
             container.RegisterType<MainService>().As<IMainService>().As<IDataService>().SingleInstance();
             container.RegisterType<LicenseService>().As<ILicenseService>().SingleInstance();
+            container.RegisterType<BusinessLogic.Services.Spending.TransactionService>().As<BusinessLogic.Services.Spending.ITransactionService>().SingleInstance();
+            container.RegisterType<BusinessLogic.Services.Spending.CategoryService>().As<BusinessLogic.Services.Spending.ICategoryService>().SingleInstance();
             container.RegisterBuildCallback(scope => Container = scope);
         });
         builder.Services.AddSerilog();
@@ -54,7 +56,13 @@ public class Program
             });
         // RequestOrigin.IsAdmin reads the same claim.
         builder.Services.AddAuthorization(options => options.AddPolicy("admin", policy => policy.RequireClaim("can_delete", "true")));
-        builder.Services.AddControllers(options => options.Filters.Add<ApiExceptionFilter>()).AddNewtonsoftJson();
+        // A reference left out of a request binds to null (the actions leave missing values to their
+        // services), so MVC is not to treat non-nullable references as required.
+        builder.Services.AddControllers(options =>
+        {
+            options.Filters.Add<ApiExceptionFilter>();
+            options.SuppressImplicitRequiredAttributeForNonNullableReferenceTypes = true;
+        }).AddNewtonsoftJson();
         builder.Services.AddHostedService<DesktopStartupHostedService>();
 
         var app = builder.Build();

@@ -14,7 +14,7 @@ public static class Startup
 
     /// <summary>
     /// Brings the database schema up to date, and seeds a new database with one administrator
-    /// whose password is the default "test" (AuthController.DefaultSeedPassword).
+    /// whose password is the default "test" (AuthController.DefaultSeedPassword) and its spending account.
     /// </summary>
     public static void RunStartupChecks()
     {
@@ -23,7 +23,10 @@ public static class Startup
         {
             if (session.Query<DBPerson>().Any()) return false;
             using var tx = session.BeginTransaction();
-            session.Save(new DBPerson { Mail = DBPerson.SeedAdministrator, Privilege = "ADMIN", Password = PasswordHash.Hash("test") });
+            var admin = new DBPerson { Mail = DBPerson.SeedAdministrator, Privilege = "ADMIN", Password = PasswordHash.Hash("test") };
+            session.Save(admin);
+            // Its spending account, so the ledger can be used from the start.
+            session.Save(new DBAccount { Description = "Cash", PersonId = admin.Id, Type = BusinessObjects.BusinessObjects.AccountType.Checking });
             tx.Commit();
             log.Information("Seeded administrator {Mail}", DBPerson.SeedAdministrator);
             return true;

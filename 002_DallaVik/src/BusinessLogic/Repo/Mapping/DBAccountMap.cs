@@ -12,5 +12,7 @@ public class DBAccountMap : ClassMapping<DBAccount>
         Id(x => x.Id, m => m.Generator(Generators.Identity));
         Property(x => x.Description);
         Property(x => x.Retired);
+        Property(x => x.PersonId);
+        Property(x => x.Type);
     }
 }
