@@ -33,6 +33,8 @@ public sealed class BackendHost : IAsyncLifetime
             config.AddInMemoryCollection(new Dictionary<string, string>
             {
                 ["Database"] = Path.Combine(data, "test.db"),
+                ["Support:ServerUrl"] = StandInUrl + "api/support/",
+                ["Updates:FeedUrl"] = StandInUrl + "api/update/latest",
                 ["Licensing:ServerUrl"] = StandInUrl + "api/license/"
             })));
         Factory.UseKestrel(0);

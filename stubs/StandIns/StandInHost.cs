@@ -18,6 +18,8 @@ public static class StandInHost
         var dataDir = app.Configuration["DataDir"] ?? Path.Combine(AppContext.BaseDirectory, "data");
         app.MapGet("/", () => "stand-ins");
         Licensing.Map(app);
+        Support.Map(app, dataDir);
+        UpdateFeed.Map(app, dataDir);
         return app;
     }
 }

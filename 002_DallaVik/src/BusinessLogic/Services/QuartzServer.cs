@@ -25,6 +25,7 @@ public class QuartzServer
         Program.Container.Resolve<IMainService>();
         Scheduler = new StdSchedulerFactory().GetScheduler().GetAwaiter().GetResult();
         Scheduler.Start().GetAwaiter().GetResult();
+        Program.Container.Resolve<UpdateCheckService>().Schedule(Scheduler);
     }
 
     public void ReleaseServices(IConfiguration configuration)

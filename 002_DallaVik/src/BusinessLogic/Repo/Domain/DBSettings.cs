@@ -8,4 +8,6 @@ public class DBSettings
     public virtual string Propertyname { get; set; }
 
     public virtual string Value { get; set; }
+
+    public virtual string Description { get; set; }
 }

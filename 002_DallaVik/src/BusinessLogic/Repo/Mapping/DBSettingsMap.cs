@@ -12,5 +12,6 @@ public class DBSettingsMap : ClassMapping<DBSettings>
         Id(x => x.Id, m => m.Generator(Generators.Identity));
         Property(x => x.Propertyname, m => { m.NotNullable(true); m.Unique(true); });
         Property(x => x.Value);
+        Property(x => x.Description);
     }
 }
