@@ -19,6 +19,8 @@ public static class StandInHost
         app.MapGet("/", () => "stand-ins");
         Licensing.Map(app);
         TronGrid.Map(app, dataDir);
+        Support.Map(app, dataDir);
+        UpdateFeed.Map(app, dataDir);
         return app;
     }
 }

@@ -1,9 +1,19 @@
 namespace BusinessLogic.Features;
 
 /// <summary>
-/// Placeholder so IFeatureService compiles on the spending branch; issue 5 writes the real Feature.
-/// On merge, issue 5's file replaces this one.
+/// What a plan can include: the basic features every plan has, and one per plan flag
+/// (PlanConfig.HasCryptoModule and the rest).
 /// </summary>
 public enum Feature
 {
+    BasicDashboard,
+    BasicWallets,
+    BasicRates,
+    CryptoModule,
+    AdvancedAlerts,
+    ApiAccess,
+    ExportData,
+    Backtesting,
+    MultiUser,
+    PrioritySupport
 }
