@@ -17,7 +17,7 @@ public class StartupTests
             RedirectStandardInput = true,
             UseShellExecute = false
         };
-        foreach (var arg in new[] { typeof(DallaVik.Program).Assembly.Location, "--urls", $"http://127.0.0.1:{port}", "--ParentPid", Environment.ProcessId.ToString() })
+        foreach (var arg in new[] { typeof(DallaVik.Program).Assembly.Location, "--urls", $"http://127.0.0.1:{port}", "--ParentPid", Environment.ProcessId.ToString(), "--Messaging:Port", "0", "--Messaging:LocalPort", "0" })
             info.ArgumentList.Add(arg);
         info.Environment["DALLAVIK_DATA_DIR"] = dataDir;
         return Process.Start(info);

@@ -1,4 +1,5 @@
 using System.Net;
+using BusinessLogic;
 using BusinessLogic.Services;
 using Xunit;
 

@@ -39,3 +39,12 @@ public enum EnumRisk
 	/// </summary>
 	RiskOff = 100
 }
+
+/// <summary>
+/// The side of an order or position: Buy (0) is long, Sell (1) short.
+/// </summary>
+public enum OrderTypeEnum
+{
+	Buy,
+	Sell
+}

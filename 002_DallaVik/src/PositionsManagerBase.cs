@@ -462,17 +462,17 @@ namespace DallaVik
         /// <summary>Broadcast a new position to the advisers.</summary>
         public virtual void InsertPosition(PositionInfo pos)
         {
-            Messaging.SendMessage(WsMessageType.NEW_POSITION, pos);
+            Messaging.SendMessage(WsMessageType.InsertPosition, pos);
         }
 
         public virtual void UpdatePosition(PositionInfo pos)
         {
-            Messaging.SendMessage(WsMessageType.UPDATE_POSITION, pos);
+            Messaging.SendMessage(WsMessageType.UpdatePosition, pos);
         }
 
         public virtual void RemovePosition(long ticket)
         {
-            Messaging.SendMessage(WsMessageType.REMOVE_POSITION, ticket);
+            Messaging.SendMessage(WsMessageType.RemovePosition, ticket);
         }
 
         /// <summary>

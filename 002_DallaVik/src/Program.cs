@@ -5,6 +5,8 @@ using BusinessLogic.BusinessObjects;
 using BusinessLogic.Features;
 using BusinessLogic.Services;
 using BusinessLogic.Services.Settings;
+using BusinessLogic.Repo;
+using BusinessLogic.Services.Spending;
 using BusinessObjects;
 using DallaVik.Controllers;
 using Microsoft.AspNetCore.Authentication.JwtBearer;
@@ -44,13 +46,17 @@ public class Program
             container.RegisterInstance(jwt);
             container.RegisterType<MainService>().As<IMainService>().As<IDataService>().SingleInstance();
             container.RegisterType<LicenseService>().As<ILicenseService>().SingleInstance();
-            container.RegisterType<BusinessLogic.Services.Spending.TransactionService>().As<BusinessLogic.Services.Spending.ITransactionService>().SingleInstance();
-            container.RegisterType<BusinessLogic.Services.Spending.CategoryService>().As<BusinessLogic.Services.Spending.ICategoryService>().SingleInstance();
             container.RegisterType<SettingsService>().AsSelf().SingleInstance();
             container.RegisterType<XTradeConfig>().AsSelf().SingleInstance();
             container.RegisterType<FeatureService>().As<IFeatureService>().SingleInstance();
             container.RegisterType<BugReportService>().AsSelf().SingleInstance();
             container.RegisterType<UpdateCheckService>().AsSelf().SingleInstance();
+            container.RegisterType<TransactionService>().As<ITransactionService>().SingleInstance();
+            container.RegisterType<CategoryService>().As<ICategoryService>().SingleInstance();
+            container.RegisterModule<MainServerModule>();
+            container.RegisterType<DataService>().SingleInstance();
+            container.RegisterType<RatesService>().SingleInstance();
+            container.RegisterType<SignalHandler>().As<ISignalHandler>().SingleInstance();
             container.RegisterBuildCallback(scope => Container = scope);
         });
         builder.Services.AddSerilog();
@@ -71,11 +77,14 @@ public class Program
             options.SuppressImplicitRequiredAttributeForNonNullableReferenceTypes = true;
         }).AddNewtonsoftJson();
         builder.Services.AddHostedService<DesktopStartupHostedService>();
+        builder.Services.AddSingleton<HubMessagingServer>();
+        builder.Services.AddSingleton<IMessagingService, MessagingService>();
 
         var app = builder.Build();
         app.UseAuthentication();
         app.UseAuthorization();
         app.MapControllers();
+        app.Map(HubMessagingServer.Path, context => context.RequestServices.GetRequiredService<HubMessagingServer>().HandleAsync(context));
         app.Run();
     }
 }

@@ -21,6 +21,7 @@ public static class StandInHost
         TronGrid.Map(app, dataDir);
         Support.Map(app, dataDir);
         UpdateFeed.Map(app, dataDir);
+        Telegram.Map(app);
         return app;
     }
 }

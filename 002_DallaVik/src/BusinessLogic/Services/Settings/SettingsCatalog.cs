@@ -28,6 +28,7 @@ public static class SettingsCatalog
 
         Db("Telegram.BotToken", "Notifications", "Telegram bot token", "The bot the Telegram notifier sends alerts with.", SettingKind.Secret, null, order: 1),
         Db("Telegram.ChatId", "Notifications", "Telegram chat", "The chat the alerts are sent to.", SettingKind.Integer, null, order: 2),
+        App("Telegram:ApiUrl", "Notifications", "Telegram Bot API server", "Another Bot API server than Telegram's own; empty means Telegram's.", SettingKind.Text, null, order: 3),
 
         Db("Support.Token", "Support", "Support account", "The token of this installation's account at the support server; bug reports are filed with it.", SettingKind.Secret, null, order: 1),
         App("Support:ServerUrl", "Support", "Support server", "Where bug reports are filed.", SettingKind.Text, BugReportService.DefaultServerUrl, order: 2),

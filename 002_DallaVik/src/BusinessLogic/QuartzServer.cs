@@ -1,4 +1,5 @@
 using Autofac;
+using BusinessLogic.Services;
 using BusinessObjects;
 using DallaVik;
 using Microsoft.Extensions.Configuration;
@@ -6,7 +7,7 @@ using Quartz;
 using Quartz.Impl;
 using Serilog;
 
-namespace BusinessLogic.Services;
+namespace BusinessLogic;
 
 /// <summary>
 /// Starts the main service and the Quartz scheduler that runs the background jobs.
@@ -23,6 +24,7 @@ public class QuartzServer
     {
         log.Information("Starting services ({Environment}), web folder {Folder}", environmentName, angularFolder);
         Program.Container.Resolve<IMainService>();
+        Program.Container.Resolve<IMessagingService>().Init();
         Scheduler = new StdSchedulerFactory().GetScheduler().GetAwaiter().GetResult();
         Scheduler.Start().GetAwaiter().GetResult();
         Program.Container.Resolve<UpdateCheckService>().Schedule(Scheduler);
@@ -32,5 +34,6 @@ public class QuartzServer
     {
         Scheduler?.Shutdown(waitForJobsToComplete: false).GetAwaiter().GetResult();
         Scheduler = null;
+        (Program.Container?.Resolve<IMessagingService>() as MessagingService)?.ReleaseServices();
     }
 }

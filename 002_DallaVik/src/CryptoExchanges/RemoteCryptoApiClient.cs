@@ -1,0 +1,5 @@
+namespace DallaVik.CryptoExchanges;
+
+public class RemoteCryptoApiClient : IRemoteCryptoApiClient
+{
+}
