@@ -35,6 +35,7 @@ public sealed class BackendHost : IAsyncLifetime
                 ["Database"] = Path.Combine(data, "test.db"),
                 ["Support:ServerUrl"] = StandInUrl + "api/support/",
                 ["Updates:FeedUrl"] = StandInUrl + "api/update/latest",
+                ["EnableAlerts"] = "true",
                 ["Messaging:Port"] = "0",
                 ["Messaging:LocalPort"] = "0",
                 ["Telegram:ApiUrl"] = StandInUrl.TrimEnd('/'),
