@@ -67,7 +67,10 @@ public class CryptoTests(BackendHost host)
         }
         """);
 
-    private async Task UseStandInExchanges()
+    private Task UseStandInExchanges() => UseStandInExchanges(host);
+
+    /// <summary>The stand-in state above, and the settings that open the exchanges on it.</summary>
+    internal static async Task UseStandInExchanges(BackendHost host)
     {
         WriteState();
         Environment.SetEnvironmentVariable("EXCHANGE_STANDIN_STATE", StatePath);

@@ -46,7 +46,7 @@ public class StartupTests
     }
 
     [Fact]
-    public async Task Desktop_start_publishes_its_phases_gives_the_owner_a_token_and_stops_when_stdin_closes()
+    public async Task Desktop_start_publishes_its_phases_gives_the_owner_a_token_and_stops_when_stdin_closes_closing_the_hub()
     {
         var port = FreePort();
         using var process = Start(Directory.CreateTempSubdirectory("dallavik-desktop").FullName, port);
@@ -58,7 +58,12 @@ public class StartupTests
         Assert.Equal(BackendHost.Admin, token.Value<string>("userName"));
         Assert.Equal("ADMIN", token.Value<string>("privilege"));
 
+        using var hub = new System.Net.WebSockets.ClientWebSocket();
+        await hub.ConnectAsync(new Uri($"ws://127.0.0.1:{port}{DallaVik.HubMessagingServer.Path}"), CancellationToken.None);
+
         process.StandardInput.Close();
+        var closing = await hub.ReceiveAsync(new byte[256], new CancellationTokenSource(30_000).Token);
+        Assert.Equal(System.Net.WebSockets.WebSocketCloseStatus.EndpointUnavailable, closing.CloseStatus);
         Assert.True(process.WaitForExit(30_000));
         Assert.Equal(0, process.ExitCode);
     }
