@@ -9,7 +9,7 @@ namespace Tests;
 /// <summary>The back end started as its own process, as the launching program starts it.</summary>
 public class StartupTests
 {
-    private static Process Start(string dataDir, int port)
+    private static Process Start(string dataDir, int port, int? parentPid = null)
     {
         var info = new ProcessStartInfo("dotnet")
         {
@@ -17,7 +17,7 @@ public class StartupTests
             RedirectStandardInput = true,
             UseShellExecute = false
         };
-        foreach (var arg in new[] { typeof(DallaVik.Program).Assembly.Location, "--urls", $"http://127.0.0.1:{port}", "--ParentPid", Environment.ProcessId.ToString(), "--Messaging:Port", "0", "--Messaging:LocalPort", "0" })
+        foreach (var arg in new[] { typeof(DallaVik.Program).Assembly.Location, "--urls", $"http://127.0.0.1:{port}", "--ParentPid", (parentPid ?? Environment.ProcessId).ToString(), "--Messaging:Port", "0", "--Messaging:LocalPort", "0" })
             info.ArgumentList.Add(arg);
         info.Environment["DALLAVIK_DATA_DIR"] = dataDir;
         return Process.Start(info);
@@ -64,6 +64,18 @@ public class StartupTests
         process.StandardInput.Close();
         var closing = await hub.ReceiveAsync(new byte[256], new CancellationTokenSource(30_000).Token);
         Assert.Equal(System.Net.WebSockets.WebSocketCloseStatus.EndpointUnavailable, closing.CloseStatus);
+        Assert.True(process.WaitForExit(30_000));
+        Assert.Equal(0, process.ExitCode);
+    }
+
+    [Fact]
+    public async Task The_back_end_stops_when_its_parent_process_ends()
+    {
+        using var parent = Process.Start("sleep", "120");
+        using var process = Start(Directory.CreateTempSubdirectory("dallavik-parent").FullName, FreePort(), parent.Id);
+        Assert.Equal("ready", (await PhasesUntil(process, "ready"))[^1]);
+
+        parent.Kill();
         Assert.True(process.WaitForExit(30_000));
         Assert.Equal(0, process.ExitCode);
     }

@@ -15,7 +15,7 @@ public static class SettingsCatalog
     public static readonly IReadOnlyList<SettingDefinition> All = new[]
     {
         Db("PrimaryCryptoSource", "Crypto", "Primary crypto source", "The exchange the crypto positions and balances come from: Hyperliquid, Coinbase, Gateio or KuCoin. Empty means Hyperliquid; any other name means KuCoin.", SettingKind.CryptoSources, null, effect: Restart, order: 1),
-        Db("EnabledLocalCrypto", "Crypto", "KuCoin account", "Open the KuCoin clients with the KuCoin API credentials below.", SettingKind.Boolean, "false", order: 2),
+        Db("EnabledLocalCrypto", "Crypto", "Local crypto", "Open the exchange clients in this process: the market data of every source, KuCoin with the API credentials below.", SettingKind.Boolean, "false", order: 2),
         Db("KuCoinAPIKey", "Crypto", "KuCoin API key", "", SettingKind.Secret, null, effect: Restart, order: 3),
         Db("KuCoinAPISecret", "Crypto", "KuCoin API secret", "", SettingKind.Secret, null, effect: Restart, order: 4),
         Db("KuCoinPassPhrase", "Crypto", "KuCoin API passphrase", "", SettingKind.Secret, null, effect: Restart, order: 5),
