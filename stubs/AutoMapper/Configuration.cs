@@ -9,27 +9,12 @@ public interface IMapperConfigurationExpression
     void AddProfile(Profile profile);
 }
 
-public interface IMappingExpression<TSource, TDestination>
-{
-    /// <summary>Registers the map the other way too.</summary>
-    IMappingExpression<TDestination, TSource> ReverseMap();
-}
-
 /// <summary>A set of maps; a subclass calls CreateMap in its constructor.</summary>
 public abstract class Profile
 {
     internal HashSet<(Type Source, Type Destination)> Maps { get; } = new();
 
-    public IMappingExpression<TSource, TDestination> CreateMap<TSource, TDestination>()
-    {
-        Maps.Add((typeof(TSource), typeof(TDestination)));
-        return new MappingExpression<TSource, TDestination>(this);
-    }
-
-    private sealed class MappingExpression<TSource, TDestination>(Profile profile) : IMappingExpression<TSource, TDestination>
-    {
-        public IMappingExpression<TDestination, TSource> ReverseMap() => profile.CreateMap<TDestination, TSource>();
-    }
+    public void CreateMap<TSource, TDestination>() => Maps.Add((typeof(TSource), typeof(TDestination)));
 }
 
 public class MapperConfiguration : IMapperConfigurationExpression

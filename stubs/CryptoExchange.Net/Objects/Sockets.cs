@@ -4,18 +4,15 @@ namespace CryptoExchange.Net.Objects.Sockets;
 /// <summary>One update pushed to a subscription's handler.</summary>
 public class DataEvent<T>
 {
-    public DataEvent(T data, string? symbol, DateTime receiveTime)
+    public DataEvent(T data, string? symbol)
     {
         Data = data;
         Symbol = symbol;
-        ReceiveTime = receiveTime;
     }
 
     public T Data { get; }
 
     public string? Symbol { get; }
-
-    public DateTime ReceiveTime { get; }
 }
 
 /// <summary>A live subscription; closing it stops its updates.</summary>

@@ -19,13 +19,7 @@ public class SharedKline
 
     public decimal OpenPrice { get; init; }
 
-    public decimal HighPrice { get; init; }
-
-    public decimal LowPrice { get; init; }
-
     public decimal ClosePrice { get; init; }
-
-    public decimal Volume { get; init; }
 }
 
 public class SharedBalance

@@ -37,13 +37,7 @@ public class CandleState
 
     public decimal Open { get; set; }
 
-    public decimal High { get; set; }
-
-    public decimal Low { get; set; }
-
     public decimal Close { get; set; }
-
-    public decimal Volume { get; set; }
 }
 
 /// <summary>Entries without an owner belong to every caller; others only to the caller whose
@@ -109,12 +103,8 @@ public class OrderState : OwnedState
 
     public bool CloseOrder { get; set; }
 
-    public bool ReduceOnly { get; set; }
-
     /// <summary>"active" while open; "done" once cancelled or filled.</summary>
     public string Status { get; set; } = "active";
-
-    public DateTime CreatedAt { get; set; } = DateTime.UtcNow;
 
     [JsonIgnore]
     public bool IsActive => Status.Equals("active", StringComparison.OrdinalIgnoreCase);
@@ -180,10 +170,7 @@ public class ExchangeState
             {
                 Time = new DateTime(g.Key * interval.Ticks, DateTimeKind.Utc),
                 Open = g.First().Open,
-                High = g.Max(c => c.High),
-                Low = g.Min(c => c.Low),
-                Close = g.Last().Close,
-                Volume = g.Sum(c => c.Volume)
+                Close = g.Last().Close
             })
             .ToList();
     }

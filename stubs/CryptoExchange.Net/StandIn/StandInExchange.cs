@@ -107,7 +107,7 @@ public static class StandInExchange
             try
             {
                 if (data.Success)
-                    _handler(new DataEvent<T>(data.Data, _symbol, DateTime.UtcNow));
+                    _handler(new DataEvent<T>(data.Data, _symbol));
             }
             catch
             {

@@ -34,7 +34,7 @@ public class StandInSharedClient : ISpotTickerRestClient, IKlineRestClient
     public Task<WebCallResult<SharedKline[]>> GetKlinesAsync(GetKlinesRequest request, CancellationToken ct = default) =>
         StandInExchange.Answer(_exchange, state => state
             .Klines(Name(request.Symbol), TimeSpan.FromSeconds((int)request.Interval), request.StartTime, request.EndTime)
-            .Select(c => new SharedKline { OpenTime = c.Time, OpenPrice = c.Open, HighPrice = c.High, LowPrice = c.Low, ClosePrice = c.Close, Volume = c.Volume })
+            .Select(c => new SharedKline { OpenTime = c.Time, OpenPrice = c.Open, ClosePrice = c.Close })
             .ToArray());
 
     /// <summary>Balances of the spot account (other account types are not kept), summed per asset.</summary>

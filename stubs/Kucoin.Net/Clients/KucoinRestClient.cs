@@ -191,7 +191,7 @@ public class KucoinRestClientFuturesApiTrading(KucoinCredentials? credentials)
             var order = new OrderState
             {
                 Owner = owner, Market = "futures", Symbol = symbol, Side = side.ToString(), Type = type.ToString(),
-                Quantity = quantity.Value, Price = price, StopPrice = stopPrice, ReduceOnly = reduceOnly == true, CloseOrder = closeOrder == true
+                Quantity = quantity.Value, Price = price, StopPrice = stopPrice, CloseOrder = closeOrder == true
             };
             if (type == NewOrderType.Market)
             {
