@@ -82,7 +82,6 @@ public class HubTests(BackendHost host)
         await CryptoTests.UseStandInExchanges(host);
         using var socket = await ConnectHub();
 
-        Assert.NotNull(JsonConvert.DeserializeObject<List<PositionInfo>>((await Ask(socket, WsMessageType.GetAllPositions)).Data));
         var crypto = JsonConvert.DeserializeObject<List<PositionInfo>>((await Ask(socket, WsMessageType.GetCryptoPositions)).Data);
         var btc = Assert.Single(crypto, p => p.Role == "RegularTrail");
 

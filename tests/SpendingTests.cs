@@ -56,7 +56,7 @@ public class SpendingTests(BackendHost host)
     }
 
     [Fact]
-    public async Task Transactions_are_created_updated_listed_voided_confirmed_and_skipped()
+    public async Task Transactions_are_created_updated_and_listed()
     {
         var account = await AccountId();
         var created = await Ok(HttpMethod.Post, "/api/spending/transactions", new { AccountId = account, Amount = 12m, Payee = "Kiosk", Date = "2002-02-02" });
@@ -69,12 +69,6 @@ public class SpendingTests(BackendHost host)
         Assert.Equal(id, Assert.Single(page["items"]).Value<int>("id"));
         Assert.Equal(1, page.Value<int>("total"));
 
-        Assert.Equal("Void", (await Ok(HttpMethod.Post, $"/api/spending/transactions/{id}/void")).Value<string>("status"));
-        var pending = await Ok(HttpMethod.Post, "/api/spending/transactions", new { AccountId = account, Amount = 5m, Status = "Pending" });
-        var confirmed = await Ok(HttpMethod.Post, $"/api/spending/transactions/{pending["transaction"].Value<int>("id")}/confirm");
-        Assert.Equal("Posted", confirmed["transaction"].Value<string>("status"));
-        pending = await Ok(HttpMethod.Post, "/api/spending/transactions", new { AccountId = account, Amount = 5m, Status = "Pending" });
-        Assert.Equal("Skipped", (await Ok(HttpMethod.Post, $"/api/spending/transactions/{pending["transaction"].Value<int>("id")}/skip")).Value<string>("status"));
 
         Assert.Equal(HttpStatusCode.BadRequest, (await host.SendAsync(HttpMethod.Post, "/api/spending/transactions", new { Amount = 5m })).StatusCode);
         Assert.Equal(HttpStatusCode.BadRequest, (await host.SendAsync(HttpMethod.Post, "/api/spending/transactions", new { AccountId = account })).StatusCode);

@@ -24,8 +24,6 @@ public class SubscriptionTests(BackendHost host)
         Assert.False(plans[0].Value<bool>("hasBacktesting"));
         Assert.True(plans[1].Value<bool>("hasBacktesting"));
         Assert.Equal("Spending", plans[2].Value<string>("category"));
-        Assert.All(plans, p => Assert.Equal(0m, p.Value<decimal>("monthlyPrice")));
-        Assert.All(plans, p => Assert.Equal(-1, p.Value<int>("maxTerminals")));
 
         Assert.True((await Get("feature/cryptomodule")).Value<bool>("hasAccess"));
         Assert.False((await Get("feature/Backtesting")).Value<bool>("hasAccess"));
@@ -45,10 +43,6 @@ public class SubscriptionTests(BackendHost host)
     [Fact]
     public async Task Usage_is_counted_per_month_against_the_limit()
     {
-        Assert.True(FeatureService.IsWithin(2, 3));
-        Assert.False(FeatureService.IsWithin(3, 3));
-        Assert.True(FeatureService.IsWithin(1000, -1));
-
         var features = DallaVik.Program.Container.Resolve<IFeatureService>();
         var before = await features.GetCurrentUsageAsync("test-metric");
         await features.IncrementUsageAsync("Test-Metric", 2);

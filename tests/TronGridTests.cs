@@ -106,7 +106,8 @@ public class TronGridTests : IClassFixture<TronGridStandIn>
         Assert.Equal(3.25, (await new TronWallet().GetTRC20Balance(TransactionType.USDT, to)).Data.Balance);
         var record = Assert.Single((await new Transactions().GetLastTRC20Transactions(to)).Data);
         Assert.Equal((sent.Data, Sender.Address, to, "USDT", 3.25), (record.ID, record.FromAddress, record.ToAddress, record.Coin, record.Value));
-        // The sender's TRX history shows the energy burnt for the call as a fee.
+        // The sender's TRX history shows the energy burnt for the call as a fee; the recipient's does not.
+        Assert.Empty((await new Transactions().GetLastTRXTransactions(to)).Data);
         var fee = Assert.Single((await new Transactions().GetLastTRXTransactions(Sender.Address)).Data, t => t.ID == sent.Data);
         Assert.Equal(("Fee", 6.2265), (fee.ToAddress, fee.Value));
     }

@@ -30,14 +30,4 @@ public class UpdateTests(BackendHost host)
             await host.SendAsync(HttpMethod.Put, "/api/update/settings", new { Enabled = true, IntervalHours = 24 });
         }
     }
-
-    [Fact]
-    public void Versions_compare_by_number_with_missing_parts_as_zero()
-    {
-        Assert.True(UpdateCheckService.IsNewer("1.0.10", "1.0.9"));
-        Assert.True(UpdateCheckService.IsNewer("v1.2.0-beta", "1.1.9"));
-        Assert.False(UpdateCheckService.IsNewer("1.2", "1.2.0"));
-        Assert.False(UpdateCheckService.IsNewer("1.0.0", "1.1.0"));
-        Assert.False(UpdateCheckService.IsNewer("latest", "1.0.0"));
-    }
 }

@@ -10,8 +10,6 @@ namespace AutoMapper;
 public interface IMapper
 {
     TDestination Map<TDestination>(object source);
-
-    TDestination Map<TSource, TDestination>(TSource source);
 }
 
 public class Mapper : IMapper
@@ -24,9 +22,6 @@ public class Mapper : IMapper
     }
 
     public TDestination Map<TDestination>(object source) =>
-        (TDestination)Convert(source, typeof(TDestination), new Dictionary<(object, Type), object>(ReferenceKey.Comparer))!;
-
-    public TDestination Map<TSource, TDestination>(TSource source) =>
         (TDestination)Convert(source, typeof(TDestination), new Dictionary<(object, Type), object>(ReferenceKey.Comparer))!;
 
     private object? Convert(object? source, Type destination, Dictionary<(object, Type), object> done)

@@ -16,7 +16,6 @@ public static class StandInHost
             builder.WebHost.UseUrls(DefaultUrl);
         var app = builder.Build();
         var dataDir = app.Configuration["DataDir"] ?? Path.Combine(AppContext.BaseDirectory, "data");
-        app.MapGet("/", () => "stand-ins");
         Licensing.Map(app);
         TronGrid.Map(app, dataDir);
         Support.Map(app, dataDir);

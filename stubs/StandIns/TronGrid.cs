@@ -49,8 +49,10 @@ public static class TronGrid
 
         api.MapGet("/v1/accounts/{address}/transactions", (string address) =>
         {
+            // Like TronGrid, only where the contract names the account as owner_address or to_address:
+            // a token recipient sees the transfer in its TRC20 history alone.
             lock (gate)
-                return Page(Involving(address).Select(t => (JsonNode)new JsonObject
+                return Page(Involving(address).Where(t => (string)t["from"]! == address || (string)t["type"]! == "TransferContract").Select(t => (JsonNode)new JsonObject
                 {
                     ["txID"] = t["txID"]!.DeepClone(),
                     ["block_timestamp"] = t["timestamp"]!.DeepClone(),

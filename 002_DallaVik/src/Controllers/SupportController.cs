@@ -42,7 +42,7 @@ public class SupportController : BaseController
   /// <summary>Bug report submission body.</summary>
   public class BugReportRequest
   {
-    public string? Subject { get; set; }
-    public string? Message { get; set; }
+    public string Subject { get; set; }
+    public string Message { get; set; }
   }
 }

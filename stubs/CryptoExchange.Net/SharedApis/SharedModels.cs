@@ -26,8 +26,6 @@ public class SharedBalance
 {
     public required string Asset { get; init; }
 
-    public decimal Available { get; init; }
-
     public decimal Total { get; init; }
 }
 

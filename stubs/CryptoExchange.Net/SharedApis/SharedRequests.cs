@@ -3,16 +3,12 @@ namespace CryptoExchange.Net.SharedApis;
 
 public enum TradingMode
 {
-    Spot,
-    PerpetualLinear,
-    PerpetualInverse
+    Spot
 }
 
 public enum SharedAccountType
 {
-    Spot,
-    Funding,
-    PerpetualFutures
+    Spot
 }
 
 /// <summary>Candle widths; each value is its length in seconds.</summary>

@@ -58,9 +58,6 @@ public class BalanceState : OwnedState
     public string Asset { get; set; } = "";
 
     public decimal Total { get; set; }
-
-    /// <summary>Held by open orders.</summary>
-    public decimal Hold { get; set; }
 }
 
 public class PositionState : OwnedState
@@ -145,7 +142,7 @@ public class ExchangeState
     public List<BalanceState> BalancesOf(string? owner, Func<string, bool> account) =>
         Balances.Where(b => b.OwnedBy(owner) && account(b.Account))
             .GroupBy(b => (Account: b.Account.ToLowerInvariant(), Asset: b.Asset.ToUpperInvariant()))
-            .Select(g => new BalanceState { Account = g.Key.Account, Asset = g.Key.Asset, Total = g.Sum(b => b.Total), Hold = g.Sum(b => b.Hold) })
+            .Select(g => new BalanceState { Account = g.Key.Account, Asset = g.Key.Asset, Total = g.Sum(b => b.Total) })
             .ToList();
 
     public IEnumerable<PositionState> PositionsOf(string? owner) =>

@@ -41,7 +41,7 @@ public class StandInSharedClient : ISpotTickerRestClient, IKlineRestClient
     public Task<WebCallResult<SharedBalance[]>> GetBalancesAsync(GetBalancesRequest request, CancellationToken ct = default) =>
         StandInExchange.Answer(_exchange, state => request.AccountType is null or SharedAccountType.Spot
             ? state.BalancesOf(Owner, a => a.Equals(_spotAccount, StringComparison.OrdinalIgnoreCase))
-                .Select(b => new SharedBalance { Asset = b.Asset, Total = b.Total, Available = b.Total - b.Hold })
+                .Select(b => new SharedBalance { Asset = b.Asset, Total = b.Total })
                 .ToArray()
             : throw new StandInException($"Account type {request.AccountType} is not kept by the stand-in"));
 }

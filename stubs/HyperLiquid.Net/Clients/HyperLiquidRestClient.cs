@@ -49,7 +49,7 @@ public class HyperLiquidRestClientSpotApiAccount
         StandInExchange.Answer(HyperLiquidRestClient.Exchange, state => new HyperLiquidBalances
         {
             Balances = state.BalancesOf(address, a => a.Equals("spot", StringComparison.OrdinalIgnoreCase))
-                .Select(b => new HyperLiquidBalance { Asset = b.Asset, Total = b.Total, Hold = b.Hold })
+                .Select(b => new HyperLiquidBalance { Asset = b.Asset, Total = b.Total })
                 .ToArray()
         });
 }

@@ -65,7 +65,7 @@ public class KucoinRestClientSpotApiAccount(KucoinCredentials? credentials)
     public Task<WebCallResult<KucoinAccount[]>> GetAccountsAsync(CancellationToken ct = default) =>
         KucoinRestClient.Private(credentials, (state, owner) => state
             .BalancesOf(owner, account => Enum.TryParse<AccountType>(account, true, out _))
-            .Select(b => new KucoinAccount { Type = Enum.Parse<AccountType>(b.Account, true), Asset = b.Asset, Total = b.Total, Available = b.Total - b.Hold })
+            .Select(b => new KucoinAccount { Type = Enum.Parse<AccountType>(b.Account, true), Asset = b.Asset, Total = b.Total })
             .ToArray());
 }
 

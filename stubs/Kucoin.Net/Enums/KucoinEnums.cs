@@ -24,8 +24,7 @@ public enum NewOrderType
 
 public enum OrderStatus
 {
-    Active,
-    Done
+    Active
 }
 
 public enum AccountType

@@ -49,7 +49,7 @@ public class FeatureService : IFeatureService
         IsWithin(await GetCurrentUsageAsync(metricType), GetLimit(metricType));
 
     /// <summary>Below the limit, or no limit (-1).</summary>
-    public static bool IsWithin(int usage, int limit) => limit == -1 || usage < limit;
+    private static bool IsWithin(int usage, int limit) => limit == -1 || usage < limit;
 
     public Task<int> GetCurrentUsageAsync(string metricType)
     {

@@ -71,7 +71,7 @@ public class UpdateCheckService
     }
 
     /// <summary>True when latest is a higher version than current; a version that does not parse is never newer.</summary>
-    public static bool IsNewer(string latest, string current)
+    private static bool IsNewer(string latest, string current)
     {
         var a = Parse(latest);
         var b = Parse(current);

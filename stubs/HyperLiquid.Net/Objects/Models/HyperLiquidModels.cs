@@ -70,6 +70,4 @@ public class HyperLiquidBalance
     public required string Asset { get; init; }
 
     public decimal Total { get; init; }
-
-    public decimal Hold { get; init; }
 }

@@ -10,8 +10,6 @@ public class KucoinAccount
     public required string Asset { get; init; }
 
     public decimal Total { get; init; }
-
-    public decimal Available { get; init; }
 }
 
 public class KucoinOrder
