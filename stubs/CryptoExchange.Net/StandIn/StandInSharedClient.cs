@@ -37,11 +37,9 @@ public class StandInSharedClient : ISpotTickerRestClient, IKlineRestClient
             .Select(c => new SharedKline { OpenTime = c.Time, OpenPrice = c.Open, ClosePrice = c.Close })
             .ToArray());
 
-    /// <summary>Balances of the spot account (other account types are not kept), summed per asset.</summary>
+    /// <summary>Balances of the spot account, the one account type kept, summed per asset.</summary>
     public Task<WebCallResult<SharedBalance[]>> GetBalancesAsync(GetBalancesRequest request, CancellationToken ct = default) =>
-        StandInExchange.Answer(_exchange, state => request.AccountType is null or SharedAccountType.Spot
-            ? state.BalancesOf(Owner, a => a.Equals(_spotAccount, StringComparison.OrdinalIgnoreCase))
-                .Select(b => new SharedBalance { Asset = b.Asset, Total = b.Total })
-                .ToArray()
-            : throw new StandInException($"Account type {request.AccountType} is not kept by the stand-in"));
+        StandInExchange.Answer(_exchange, state => state.BalancesOf(Owner, a => a.Equals(_spotAccount, StringComparison.OrdinalIgnoreCase))
+            .Select(b => new SharedBalance { Asset = b.Asset, Total = b.Total })
+            .ToArray());
 }
