@@ -40,7 +40,8 @@ namespace BusinessObjects.BusinessObjects
                 Typ = baseEvent.Typ,
                 Name = baseEvent.Name,
                 Importance = baseEvent.Importance,
-                Raised = baseEvent.Raised
+                Raised = baseEvent.Raised,
+                Params = baseEvent.Params
             };
 
             // With null or empty Params, Description stays null.
@@ -55,8 +56,8 @@ namespace BusinessObjects.BusinessObjects
                     
                     if (paramObj != null)
                     {
-                        // This assigns the backing field directly, so Params is not regenerated
-                        // during the copy.
+                        // This assigns the backing field directly, so Params keeps the copied
+                        // text.
                         habitEvent._description = paramObj.Description;
                     }
                 }

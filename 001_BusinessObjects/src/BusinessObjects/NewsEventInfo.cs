@@ -84,6 +84,7 @@ namespace BusinessObjects.BusinessObjects
                 Name = baseEvent.Name,
                 Importance = baseEvent.Importance,
                 Raised = baseEvent.Raised,
+                Params = baseEvent.Params
             };
 
             // A null or empty Params skips parsing entirely and leaves all four values null.
@@ -102,8 +103,8 @@ namespace BusinessObjects.BusinessObjects
                     
                     if (paramObj != null)
                     {
-                        // The fields are written directly, bypassing the setters, so no
-                        // re-serialization into Params happens during the copy.
+                        // The fields are written directly, bypassing the setters, so Params
+                        // keeps the copied text.
                         newsEvent._actualval = paramObj.Actualval;
                         newsEvent._forecastval = paramObj.Forecastval;
                         newsEvent._previousval = paramObj.Previousval;
