@@ -33,7 +33,7 @@ public class CryptoTests(BackendHost host)
         ]
         """;
 
-    private static void WriteState(decimal btcMark = 100000) => File.WriteAllText(StatePath, $$"""
+    private static void WriteState(decimal btcMark = 100000, decimal kuCoinBtc = 100000) => File.WriteAllText(StatePath, $$"""
         {
           "tickMilliseconds": 50,
           "exchanges": {
@@ -51,7 +51,7 @@ public class CryptoTests(BackendHost host)
               "orders": [{"owner": "{{Wallet}}", "id": "1002", "market": "futures", "symbol": "BTC", "side": "Sell", "type": "Limit", "quantity": 0.05, "price": 110000} ]
             },
             "kucoin": {
-              "prices": {"BTC-USDT": {"last": 100000, "bid": 99990, "ask": 100010}, "XRP-USDT": {"last": 2}, "XBTUSDTM": {"last": 100000, "mark": 100000} },
+              "prices": {"BTC-USDT": {"last": {{kuCoinBtc}}, "bid": {{kuCoinBtc - 10}}, "ask": {{kuCoinBtc + 10}} }, "XRP-USDT": {"last": 2}, "XBTUSDTM": {"last": 100000, "mark": 100000} },
               "candles": { {{Candles("BTC-USDT")}} },
               "balances": [
                 {"owner": "{{KuCoinKey}}", "account": "trade", "asset": "BTC", "total": 0.5},
@@ -192,9 +192,18 @@ public class CryptoTests(BackendHost host)
         var alerts = DallaVik.Program.Container.Resolve<IAlertService>();
         var id = await alerts.AddAlert(new DataAlert { Name = "touch", Typ = AlertType.PriceLast, Symbol = "BTC-USDT", Price = 100000m });
         Assert.True(id > 0);
+        var crossId = await alerts.AddAlert(new DataAlert { Name = "cross", Typ = AlertType.PriceLast, Symbol = "BTC-USDT", Price = 95000m });
+        var retiredId = await alerts.AddAlert(new DataAlert { Name = "retire", Typ = AlertType.PriceLast, Symbol = "BTC-USDT", Price = 50000m });
 
         alerts.SubscribeDataAlerts(false);
         Assert.Contains(alerts.GetWorkingAlerts(), a => a.Key == $"BTC-USDT_{id}");
+
+        // An alert updated as retired stays retired and leaves the working alerts.
+        var retired = DallaVik.Program.Container.Resolve<DataService>().GetDataAlerts(true).Single(a => a.Id == retiredId);
+        retired.Retired = true;
+        Assert.Equal("Success UpdateAlert", await alerts.UpdateAlert(retired));
+        Assert.DoesNotContain(alerts.GetWorkingAlerts(), a => a.Key == $"BTC-USDT_{retiredId}");
+        Assert.True(DallaVik.Program.Container.Resolve<DataService>().GetDataAlerts(true).Single(a => a.Id == retiredId).Retired);
 
         var text = $"BTC-USDT_{id} crossed";
         for (var i = 0; i < 100 && alerts.GetWorkingAlerts().Any(a => a.Key == $"BTC-USDT_{id}"); i++)
@@ -205,6 +214,13 @@ public class CryptoTests(BackendHost host)
         Assert.Equal(("123456:stand-in", "42"), (sent.Token, sent.ChatId));
         Assert.DoesNotContain(alerts.GetWorkingAlerts(), a => a.Key == $"BTC-USDT_{id}");
         Assert.True(DallaVik.Program.Container.Resolve<DataService>().GetDataAlerts(true).Single(a => a.Id == id).Retired);
+
+        // A price that falls past the alert level between two ticks fires it too.
+        WriteState(kuCoinBtc: 90000);
+        for (var i = 0; i < 100 && alerts.GetWorkingAlerts().Any(a => a.Key == $"BTC-USDT_{crossId}"); i++)
+            await Task.Delay(50);
+        Assert.Single(StandIns.Telegram.Sent, m => m.Text.Contains($"BTC-USDT_{crossId} crossed"));
+        WriteState();
     }
 
     [Fact]

@@ -178,7 +178,8 @@ public class AlertService : IAlertService, IDisposable
     }
 
     /// <summary>
-    /// "Success" reflects only the data write; the result of the resubscribe is discarded.
+    /// "Success" reflects only the data write; the result of the resubscribe is discarded. A
+    /// retired alert is unsubscribed instead.
     /// </summary>
     public async Task<string> UpdateAlert(AbstractAlert abstractAlert)
     {
@@ -186,7 +187,8 @@ public class AlertService : IAlertService, IDisposable
         var retVal = _data.UpdateAlert(abstractAlert, abstractAlert.Retired);
         if (retVal)
         {
-            await SubscribeAlert(abstractAlert, true);
+            if (abstractAlert.Retired) await Unsubscribe(abstractAlert, false);
+            else await SubscribeAlert(abstractAlert, true);
             return "Success UpdateAlert";
         }
         else return "Fail UpdateAlert";

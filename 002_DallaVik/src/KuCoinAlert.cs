@@ -84,14 +84,16 @@ namespace DallaVik
 				return;
 
 			// Track the live bid price for the portfolio column, regardless of whether the
-			// alert fires this tick.
+			// alert fires this tick. The previous tick's bid (0 before the first tick) is kept.
+			decimal previousBid = CurrentPrice;
 			CurrentPrice = bid;
 
 			decimal alertPrice = Price;
-			// Fires when the alert price lies within the bid/ask spread, bounds inclusive. With
-			// bid 100 and ask 101, a price of 100.5 fires and 99.9 does not. Dir changes only the
+			// Fires when the alert price lies within the bid/ask spread, bounds inclusive, or when
+			// the bid passed it since the previous tick. With bid 100 and ask 101, a price of 100.5
+			// fires and 99.9 does not, unless the previous bid was below 99.9. Dir changes only the
 			// message text.
-			if (alertPrice >= bid && alertPrice <= ask)
+			if ((alertPrice >= bid && alertPrice <= ask) || (previousBid != 0 && (previousBid < alertPrice) != (bid < alertPrice)))
 			{
 				string dir = Dir == 0 ? "BUY" : "SELL";
 				dir += ".";

@@ -55,19 +55,20 @@ public sealed class ApiExceptionFilter : IExceptionFilter
 
     /// <summary>
     /// First match wins, so subclasses map by the earliest listed base type; for example
-    /// ArgumentNullException becomes 400 and TaskCanceledException becomes 499.
+    /// ArgumentNullException becomes 400 and TaskCanceledException becomes 499, unless it wraps
+    /// the TimeoutException of an HttpClient timeout, which becomes 504.
     /// </summary>
     private static (int Status, string Title) Classify(Exception e)
     {
         return e switch
         {
-            OperationCanceledException => (StatusCodes.Status499ClientClosedRequest, "Request cancelled"),
+            OperationCanceledException { InnerException: not TimeoutException } => (StatusCodes.Status499ClientClosedRequest, "Request cancelled"),
             ExternalServiceException => (StatusCodes.Status503ServiceUnavailable, "External service unavailable"),
             BacktestEngineException => (StatusCodes.Status503ServiceUnavailable, "Backtest engine unavailable"),
             ArgumentException => (StatusCodes.Status400BadRequest, "Invalid request"),
             UnauthorizedAccessException => (StatusCodes.Status403Forbidden, "Forbidden"),
             NotSupportedException or NotImplementedException => (StatusCodes.Status501NotImplemented, "Not supported"),
-            TimeoutException => (StatusCodes.Status504GatewayTimeout, "Timeout"),
+            TimeoutException or OperationCanceledException => (StatusCodes.Status504GatewayTimeout, "Timeout"),
             RemoteCryptoApiException => (StatusCodes.Status502BadGateway, "Remote crypto API failed"),
             _ => (StatusCodes.Status500InternalServerError, "Error")
         };

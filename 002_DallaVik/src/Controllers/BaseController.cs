@@ -34,12 +34,12 @@ namespace DallaVik.Controllers
         protected ObjectResult Error(Exception e, string title = "Error")
         {
             log.Error(e, "{Title}", title);
-            return Problem(e.Message, title, StatusCodes.Status500InternalServerError);
+            return Problem(e.Message, statusCode: StatusCodes.Status500InternalServerError, title: title);
         }
 
         protected ObjectResult Failed(string detail, string title = "Error")
         {
-            return Problem(detail, title, StatusCodes.Status417ExpectationFailed);
+            return Problem(detail, statusCode: StatusCodes.Status417ExpectationFailed, title: title);
         }
 
         protected IActionResult OkOrFailed(object result, string failureDetail)
