@@ -39,8 +39,10 @@ public static class TronGrid
             {
                 if (accounts[address] is not JsonObject account)
                     return Page(Array.Empty<JsonNode>());
-                var entry = new JsonObject { ["address"] = Hex(address), ["create_time"] = account["create_time"]?.DeepClone(), ["trc20"] = new JsonArray(account["trc20"]!.AsObject().Select(t => (JsonNode)new JsonObject { [t.Key] = t.Value!.ToString() }).ToArray()) };
-                // Like TronGrid, an account without TRX has no balance field.
+                var entry = new JsonObject { ["address"] = Hex(address), ["create_time"] = account["create_time"]?.DeepClone() };
+                // Like TronGrid, an account without tokens has no trc20 field, and one without TRX no balance field.
+                if (account["trc20"]!.AsObject().Count != 0)
+                    entry["trc20"] = new JsonArray(account["trc20"]!.AsObject().Select(t => (JsonNode)new JsonObject { [t.Key] = t.Value!.ToString() }).ToArray());
                 if ((long)account["balance"]! != 0)
                     entry["balance"] = account["balance"]!.DeepClone();
                 return Page(new[] { entry });

@@ -177,8 +177,8 @@ public sealed class TronWallet
             if (trxBalance.HasValue)
                 trcbalces.Add(new CoinBalance(TransactionType.TRX.ToString(), TokenCodec.std(trxBalance.GetValueOrDefault(), ByteExtensions.Invert(ContractAddressBook.d_[(int)ApiConnection.NetworkId].First().First()))));
 
-            // TRC20 Get Balances
-            foreach (var trcVal in ((JArray)JData.Value<JArray>("data")).First().Value<JArray>("trc20").Children<JObject>())
+            // TRC20 Get Balances; an account without tokens has no trc20 field.
+            foreach (var trcVal in (((JArray)JData.Value<JArray>("data")).First().Value<JArray>("trc20") ?? new JArray()).Children<JObject>())
             {
                 // Each trc20 entry is an object whose first property name is the contract address
                 // and whose value is the raw amount.
