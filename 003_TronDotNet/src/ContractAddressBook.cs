@@ -13,7 +13,7 @@ namespace TronDotNet
         /// the form ByteExtensions.Invert and InvertBytes read. USDC and BTC name no contract on
         /// the two test networks here, so their rows there hold the zero address.
         /// </summary>
-        internal static readonly byte[][][] d_ = new byte[][][]
+        internal static readonly byte[][][] Tokens = new byte[][][]
         {
             new byte[][]
             {

@@ -19,13 +19,13 @@ namespace TronDotNet.Internal
         {
             try
             {
-                var row = ContractAddressBook.d_[ApiConnection.NetworkId][(int)Data.Transactiontype];
+                var row = ContractAddressBook.Tokens[ApiConnection.NetworkId][(int)Data.Transactiontype];
                 // The amount goes over the wire in the token's smallest unit.
                 long amount = Convert.ToInt64(Data.Amount * Math.Pow(10, row[0].Invert()));
-                string owner = TokenCodec.ath(WalletCrypto.Get_Tron_Address(Data.PrivateKey, true));
+                string owner = TokenCodec.AddressToHex(WalletCrypto.Get_Tron_Address(Data.PrivateKey, true));
 
                 var req = IsTrx
-                    ? await ApiConnection.Post("wallet/createtransaction", new { owner_address = owner, to_address = TokenCodec.ath(Data.ToAddress), amount })
+                    ? await ApiConnection.Post("wallet/createtransaction", new { owner_address = owner, to_address = TokenCodec.AddressToHex(Data.ToAddress), amount })
                     : await ApiConnection.Post("wallet/triggersmartcontract", new
                     {
                         owner_address = owner,
@@ -64,10 +64,10 @@ namespace TronDotNet.Internal
         {
             try
             {
-                var row = ContractAddressBook.d_[ApiConnection.NetworkId][(int)transactionType];
+                var row = ContractAddressBook.Tokens[ApiConnection.NetworkId][(int)transactionType];
                 var estimate = await ApiConnection.Post("wallet/triggerconstantcontract", new
                 {
-                    owner_address = TokenCodec.ath(FromAddress),
+                    owner_address = TokenCodec.AddressToHex(FromAddress),
                     contract_address = row.Skip(2).InvertBytes().ToHexString(),
                     function_selector = "transfer(address,uint256)",
                     parameter = TransferParameter(transactionType, ToAddress, Convert.ToInt64(Amount * Math.Pow(10, row[0].Invert())))
@@ -84,7 +84,7 @@ namespace TronDotNet.Internal
                 // The energy fee is the price of one unit of energy in sun.
                 long energyFee = JObject.Parse(parameters.Data).Value<JArray>("chainParameter").First(p => p.Value<string>("key") == "getEnergyFee").Value<long>("value");
 
-                return TResultObject<CoinBalance>.GetSucsses(new CoinBalance("TRX", TokenCodec.std(JData.Value<long>("energy_used") * energyFee, ContractAddressBook.d_[ApiConnection.NetworkId].First().First().Invert())));
+                return TResultObject<CoinBalance>.GetSucsses(new CoinBalance("TRX", TokenCodec.ToAmount(JData.Value<long>("energy_used") * energyFee, ContractAddressBook.Tokens[ApiConnection.NetworkId].First().First().Invert())));
             }
             catch (Exception ex)
             {
@@ -97,6 +97,6 @@ namespace TronDotNet.Internal
         /// 32-byte word.
         /// </summary>
         private static string TransferParameter(TransactionType transactionType, string ToAddress, long Amount) =>
-            (TokenCodec.pf(TokenCodec.ath(ToAddress), transactionType) + Amount.ToString("x64")).ToLower();
+            (TokenCodec.AddressWord(TokenCodec.AddressToHex(ToAddress), transactionType) + Amount.ToString("x64")).ToLower();
     }
 }

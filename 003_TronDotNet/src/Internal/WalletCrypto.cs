@@ -38,14 +38,14 @@ namespace TronDotNet.Internal
             foreach (var (id, hardened) in Path.Append(((long)index, false)))
             {
                 // A hardened step hashes the parent private key, a normal step its compressed public key.
-                var data = hardened ? key : new PublicKey2(PrivateKeyOf(key)).GetCompressed();
+                var data = hardened ? key : new PublicKey(PrivateKeyOf(key)).GetCompressed();
                 var child = Domain.DeriveChild(key, chainCode, data, id, hardened);
                 // The child key may come back shorter than 32 bytes; the chain code is always the last 32.
                 key = Pad32(child[..^32]);
                 chainCode = child[^32..];
             }
 
-            var publicKey = new PublicKey2(PrivateKeyOf(key)).GetUncompressed();
+            var publicKey = new PublicKey(PrivateKeyOf(key)).GetUncompressed();
             return (mnemonic, key.ToHexString(), publicKey.ToHexString(), Address(publicKey));
         }
 
@@ -54,7 +54,7 @@ namespace TronDotNet.Internal
         /// </summary>
         internal static byte[] Backup_Entropy(string[] words)
         {
-            var indexes = words.Select(Mnemonic2.IndexOfWord).ToArray();
+            var indexes = words.Select(Mnemonic.IndexOfWord).ToArray();
             if (indexes.Any(i => i < 0))
                 return null;
             // 12 words of 11 bits are 128 bits of entropy and 4 checksum bits, which are dropped.
@@ -66,9 +66,9 @@ namespace TronDotNet.Internal
         /// The address of a hex private key, or of a hex uncompressed public key.
         /// </summary>
         internal static string Get_Tron_Address(string key, bool isPrivateKey) =>
-            Address(isPrivateKey ? new PublicKey2(PrivateKeyOf(key.HexToBytes())).GetUncompressed() : key.HexToBytes());
+            Address(isPrivateKey ? new PublicKey(PrivateKeyOf(key.HexToBytes())).GetUncompressed() : key.HexToBytes());
 
-        internal static PrivateKey2 PrivateKeyOf(byte[] key) => new PrivateKey2(new BigNumber(key).Number, Domain);
+        internal static PrivateKey PrivateKeyOf(byte[] key) => new PrivateKey(new BigNumber(key).Number, Domain);
 
         internal static byte[] Pad32(byte[] b) => new byte[Math.Max(0, 32 - b.Length)].Concat(b).ToArray();
 

@@ -16,8 +16,8 @@ namespace TronDotNet.Internal
             {
                 var req = await ApiConnection.Post("wallet/createaccount", new
                 {
-                    owner_address = TokenCodec.ath(WalletCrypto.Get_Tron_Address(OwnerPrivateKey, true)),
-                    account_address = TokenCodec.ath(NewAddress)
+                    owner_address = TokenCodec.AddressToHex(WalletCrypto.Get_Tron_Address(OwnerPrivateKey, true)),
+                    account_address = TokenCodec.AddressToHex(NewAddress)
                 });
                 if (!req.Sucsses)
                     return TResultObject<string>.GetFail(req.ErrorData);
@@ -57,7 +57,7 @@ namespace TronDotNet.Internal
             var hash = TxId.HexToBytes();
             // SignToByteArrays inverts the bytes it is given, so it is handed the inverted hash.
             var rs = new EcdsaSigner().Initialize(key).SignToByteArrays(hash.InvertBytes());
-            var publicPoint = new PublicKey2(key).Q;
+            var publicPoint = new PublicKey(key).Q;
             byte recId = (byte)Enumerable.Range(0, 4).First(i => PublicPoint.RecoverFromSignature(hash, new BigNumber(rs[0]), new BigNumber(rs[1]), (byte)i)?.Point.Equals(publicPoint) == true);
             return WalletCrypto.Pad32(rs[0]).Concat(WalletCrypto.Pad32(rs[1])).Append((byte)(27 + recId)).ToArray().ToHexString();
         }

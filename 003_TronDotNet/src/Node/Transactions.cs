@@ -73,8 +73,8 @@ namespace TronDotNet.Node
                     return TResultObject<TransactionInfo[]>.GetFail(req.ErrorData);
                 // A missing or false "success" field is treated as an unknown address, even when
                 // the HTTP call itself succeeded.
-                Boolean issucees = JObject.Parse(req.Data)?.Value<Boolean>("success") ?? false;
-                if (!issucees)
+                Boolean success = JObject.Parse(req.Data)?.Value<Boolean>("success") ?? false;
+                if (!success)
                     return TResultObject<TransactionInfo[]>.GetFail(new ErrorObject(101, "address not found"));
 
 
@@ -82,7 +82,7 @@ namespace TronDotNet.Node
                 // milliseconds counted from 1970 and converted to local time. A record without
                 // token_info throws and fails the whole list.
                 return TResultObject<TransactionInfo[]>.GetSucsses(JObject.Parse(req.Data).Value<JArray>("data")
-                    .Select(d => new TransactionInfo() { ID = d.Value<String>("transaction_id"), FromAddress = d.Value<String>("from"), ToAddress = d.Value<String>("to"), Value = TokenCodec.std(d.Value<Int64>("value"), d["token_info"].Value<Int32>("decimals")), Coin = d["token_info"].Value<String>("symbol"), TransactionTime = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1).AddMilliseconds(d.Value<Int64>("block_timestamp"))) }).ToArray());
+                    .Select(d => new TransactionInfo() { ID = d.Value<String>("transaction_id"), FromAddress = d.Value<String>("from"), ToAddress = d.Value<String>("to"), Value = TokenCodec.ToAmount(d.Value<Int64>("value"), d["token_info"].Value<Int32>("decimals")), Coin = d["token_info"].Value<String>("symbol"), TransactionTime = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1).AddMilliseconds(d.Value<Int64>("block_timestamp"))) }).ToArray());
             
             }
             catch (Exception ex)
@@ -101,8 +101,8 @@ namespace TronDotNet.Node
                 TResultObject<String> req = await ApiConnection.Get("v1/accounts/" + Address + "/transactions");
                 if (!req.Sucsses)
                     return TResultObject<TransactionInfo[]>.GetFail(req.ErrorData);
-                Boolean issucees = JObject.Parse(req.Data)?.Value<Boolean>("success") ?? false;
-                if (!issucees)
+                Boolean success = JObject.Parse(req.Data)?.Value<Boolean>("success") ?? false;
+                if (!success)
                     return TResultObject<TransactionInfo[]>.GetFail(new ErrorObject(101, "address not found"));
 
 
@@ -111,7 +111,7 @@ namespace TronDotNet.Node
                 // Contract calls are shown with ToAddress "Fee" and their energy_fee as the value,
                 // as is any transfer to the one fixed hex address. Amounts are scaled by a
                 // precision taken from ContractAddressBook for the current network.
-                return TResultObject<TransactionInfo[]>.GetSucsses(JObject.Parse(req.Data).Value<JArray>("data").Where(c => (c["raw_data"]?.Value<JArray>("contract")?.FirstOrDefault()?.Value<String>("type") ?? String.Empty).ToLower() switch { "transfercontract" => (c["raw_data"]?.Value<JArray>("contract")?.FirstOrDefault()?["parameter"]?["value"].Value<Int64?>("amount") ?? 0) > 1000, "triggersmartcontract" => true, _ => false }).Select(d => new TransactionInfo() { ID = d.Value<String>("txID"), FromAddress = TokenCodec.hta(d["raw_data"]?.Value<JArray>("contract")?.FirstOrDefault()?["parameter"]?["value"].Value<String>("owner_address")), ToAddress = ((d["raw_data"]?.Value<JArray>("contract")?.FirstOrDefault()?["parameter"]?["value"].Value<String>("to_address") ?? String.Empty) == "410123456789abcdef0123456789abcdef01234567" || (d["raw_data"]?.Value<JArray>("contract")?.FirstOrDefault()?.Value<String>("type")?.ToLower() == "triggersmartcontract")) ? "Fee" : TokenCodec.hta(d["raw_data"]?.Value<JArray>("contract")?.FirstOrDefault()?["parameter"]?["value"].Value<String>("to_address")), Value = TokenCodec.std((d["raw_data"]?.Value<JArray>("contract")?.FirstOrDefault()?.Value<String>("type")?.ToLower() == "triggersmartcontract") ? d.Value<Int64?>("energy_fee") ?? 0 : d["raw_data"]?.Value<JArray>("contract")?.FirstOrDefault()?["parameter"]?["value"].Value<Int64?>("amount") ?? 0, ByteExtensions.Invert(ContractAddressBook.d_[ApiConnection.NetworkId].First().First())), Coin = "TRX", TransactionTime = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1).AddMilliseconds(d["raw_data"].Value<Int64>("timestamp"))) }).ToArray());
+                return TResultObject<TransactionInfo[]>.GetSucsses(JObject.Parse(req.Data).Value<JArray>("data").Where(c => (c["raw_data"]?.Value<JArray>("contract")?.FirstOrDefault()?.Value<String>("type") ?? String.Empty).ToLower() switch { "transfercontract" => (c["raw_data"]?.Value<JArray>("contract")?.FirstOrDefault()?["parameter"]?["value"].Value<Int64?>("amount") ?? 0) > 1000, "triggersmartcontract" => true, _ => false }).Select(d => new TransactionInfo() { ID = d.Value<String>("txID"), FromAddress = TokenCodec.HexToAddress(d["raw_data"]?.Value<JArray>("contract")?.FirstOrDefault()?["parameter"]?["value"].Value<String>("owner_address")), ToAddress = ((d["raw_data"]?.Value<JArray>("contract")?.FirstOrDefault()?["parameter"]?["value"].Value<String>("to_address") ?? String.Empty) == "410123456789abcdef0123456789abcdef01234567" || (d["raw_data"]?.Value<JArray>("contract")?.FirstOrDefault()?.Value<String>("type")?.ToLower() == "triggersmartcontract")) ? "Fee" : TokenCodec.HexToAddress(d["raw_data"]?.Value<JArray>("contract")?.FirstOrDefault()?["parameter"]?["value"].Value<String>("to_address")), Value = TokenCodec.ToAmount((d["raw_data"]?.Value<JArray>("contract")?.FirstOrDefault()?.Value<String>("type")?.ToLower() == "triggersmartcontract") ? d.Value<Int64?>("energy_fee") ?? 0 : d["raw_data"]?.Value<JArray>("contract")?.FirstOrDefault()?["parameter"]?["value"].Value<Int64?>("amount") ?? 0, ByteExtensions.Invert(ContractAddressBook.Tokens[ApiConnection.NetworkId].First().First())), Coin = "TRX", TransactionTime = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1).AddMilliseconds(d["raw_data"].Value<Int64>("timestamp"))) }).ToArray());
             }
             catch (Exception ex)
             {

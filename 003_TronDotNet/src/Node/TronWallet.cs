@@ -162,23 +162,23 @@ public sealed class TronWallet
                 return TResultObject<CoinBalance[]>.GetFail(new ErrorObject(101, "address not found"));
             // An empty data array still returns two entries, TRX at 0 plus the USDT contract
             // balance; failure of that call becomes a 101 error.
-            if (!((JArray)JData.Value<JArray>("data")).Any())
+            if (!JData.Value<JArray>("data").Any())
             {
-                var TRXbalance = await GetTRC20Balance(TransactionType.USDT, Address);
-                return TRXbalance.Sucsses ? TResultObject<CoinBalance[]>.GetSucsses(new CoinBalance[] { new("TRX", 0f), TRXbalance.Data }) :
+                var usdtBalance = await GetTRC20Balance(TransactionType.USDT, Address);
+                return usdtBalance.Sucsses ? TResultObject<CoinBalance[]>.GetSucsses(new CoinBalance[] { new("TRX", 0f), usdtBalance.Data }) :
                                             TResultObject<CoinBalance[]>.GetFail(new ErrorObject(101, "balance not found"));
             }
 
             // TRX Get Balance
-            var trcbalces = new List<CoinBalance>();
+            var balances = new List<CoinBalance>();
             // Only the first account entry is read; a missing balance field leaves TRX out of the
             // result.
-            var trxBalance = ((JArray)JData.Value<JArray>("data")).First().Value<long?>("balance");
+            var trxBalance = JData.Value<JArray>("data").First().Value<long?>("balance");
             if (trxBalance.HasValue)
-                trcbalces.Add(new CoinBalance(TransactionType.TRX.ToString(), TokenCodec.std(trxBalance.GetValueOrDefault(), ByteExtensions.Invert(ContractAddressBook.d_[(int)ApiConnection.NetworkId].First().First()))));
+                balances.Add(new CoinBalance(TransactionType.TRX.ToString(), TokenCodec.ToAmount(trxBalance.GetValueOrDefault(), ByteExtensions.Invert(ContractAddressBook.Tokens[ApiConnection.NetworkId].First().First()))));
 
             // TRC20 Get Balances; an account without tokens has no trc20 field.
-            foreach (var trcVal in (((JArray)JData.Value<JArray>("data")).First().Value<JArray>("trc20") ?? new JArray()).Children<JObject>())
+            foreach (var trcVal in (JData.Value<JArray>("data").First().Value<JArray>("trc20") ?? new JArray()).Children<JObject>())
             {
                 // Each trc20 entry is an object whose first property name is the contract address
                 // and whose value is the raw amount.
@@ -191,10 +191,10 @@ public sealed class TronWallet
                 // Contracts that FindAddressIndex does not recognise (-1) are skipped, so the
                 // result lists only known tokens.
                 if (trcIndex != -1)
-                    trcbalces.Add(new CoinBalance(((TransactionType)trcIndex).ToString(), TokenCodec.std(trcVal.Value<long>(key), ByteExtensions.Invert(ContractAddressBook.d_[(int)ApiConnection.NetworkId][trcIndex].First()))));
+                    balances.Add(new CoinBalance(((TransactionType)trcIndex).ToString(), TokenCodec.ToAmount(trcVal.Value<long>(key), ByteExtensions.Invert(ContractAddressBook.Tokens[ApiConnection.NetworkId][trcIndex].First()))));
             }
 
-            return TResultObject<CoinBalance[]>.GetSucsses(trcbalces.ToArray());
+            return TResultObject<CoinBalance[]>.GetSucsses(balances.ToArray());
         }
         catch (Exception ex)
         {
@@ -216,10 +216,10 @@ public sealed class TronWallet
             // A read-only call of balanceOf(address) on the token contract; it spends nothing.
             TResultObject<string> Creq = await ApiConnection.Post("wallet/triggerconstantcontract", new
             {
-                owner_address = TokenCodec.ath(Address),
-                contract_address = HexConverter.ToHexString(ByteExtensions.InvertBytes(ContractAddressBook.d_[(int)ApiConnection.NetworkId][(int)transactionType].Skip(2))),
+                owner_address = TokenCodec.AddressToHex(Address),
+                contract_address = HexConverter.ToHexString(ByteExtensions.InvertBytes(ContractAddressBook.Tokens[ApiConnection.NetworkId][(int)transactionType].Skip(2))),
                 function_selector = "balanceOf(address)",
-                parameter = TokenCodec.pf(TokenCodec.ath(Address), transactionType).ToLower()
+                parameter = TokenCodec.AddressWord(TokenCodec.AddressToHex(Address), transactionType).ToLower()
             });
 
             if (!Creq.Sucsses)
@@ -233,8 +233,8 @@ public sealed class TronWallet
 
             string Key = transactionType.ToString();
             // A missing constant_result gives 0 rather than an error.
-            double Val = JData.Value<JArray>("constant_result")?.FirstOrDefault() is JToken jt ? TokenCodec.std(TokenCodec.stl(jt.Value<string>()),
-                                                                                                          ByteExtensions.Invert(ContractAddressBook.d_[(int)ApiConnection.NetworkId][(int)transactionType].First())) : 0;
+            double Val = JData.Value<JArray>("constant_result")?.FirstOrDefault() is JToken jt ? TokenCodec.ToAmount(TokenCodec.HexToLong(jt.Value<string>()),
+                                                                                                          ByteExtensions.Invert(ContractAddressBook.Tokens[ApiConnection.NetworkId][(int)transactionType].First())) : 0;
             return TResultObject<CoinBalance>.GetSucsses(new CoinBalance(Key, Val));
         }
         catch (Exception ex)

@@ -4,17 +4,17 @@ namespace TronDotNet.Core.BouncyCastleBridge
 {
     internal sealed class BigNumber
     {
-        private string pk;
+        private string hex;
 
-        private byte[] arr;
+        private byte[] bytes;
 
-        internal BigNumber(string pk) => this.pk = pk;
+        internal BigNumber(string hex) => this.hex = hex;
 
-        internal BigNumber(byte[] arr) => this.arr = arr;
+        internal BigNumber(byte[] bytes) => this.bytes = bytes;
 
-        internal static BigInteger valof(long v) => BigInteger.ValueOf(v);
+        internal static BigInteger ValueOf(long v) => BigInteger.ValueOf(v);
 
-        internal BigInteger Number => arr != null ? new BigInteger(1, arr) : new BigInteger(pk, 16);
+        internal BigInteger Number => bytes != null ? new BigInteger(1, bytes) : new BigInteger(hex, 16);
 
         internal static BigInteger Zero => BigInteger.Zero;
     }

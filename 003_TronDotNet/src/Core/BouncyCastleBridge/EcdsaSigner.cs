@@ -12,7 +12,7 @@ namespace TronDotNet.Core.BouncyCastleBridge
         {
         }
 
-        internal EcdsaSigner Initialize(PrivateKey2 pk) => ((System.Func<EcdsaSigner>)(() => { Init(true, pk); return this; })).Invoke();
+        internal EcdsaSigner Initialize(PrivateKey pk) { Init(true, pk); return this; }
 
         internal string SignHex(byte[] d) => string.Join(string.Empty, GenerateSignature(d.InvertBytes()).Select(x => x.ToByteArrayUnsigned().ToHexString()));
 

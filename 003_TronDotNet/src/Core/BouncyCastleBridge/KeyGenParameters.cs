@@ -5,7 +5,7 @@ namespace TronDotNet.Core.BouncyCastleBridge
 {
     internal sealed class KeyGenParameters : ECKeyGenerationParameters
     {
-        internal KeyGenParameters(byte[] sw) : base(new Secp256k1DomainParameters(), CreateSeeded(sw))
+        internal KeyGenParameters(byte[] seed) : base(new Secp256k1DomainParameters(), CreateSeeded(seed))
         {
         }
     }

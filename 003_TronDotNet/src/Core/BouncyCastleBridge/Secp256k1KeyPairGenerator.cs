@@ -6,8 +6,8 @@ namespace TronDotNet.Core.BouncyCastleBridge
 {
     internal sealed class Secp256k1KeyPairGenerator : ECKeyPairGenerator
     {
-        internal Secp256k1KeyPairGenerator SetParameters(KeyGenParameters kgp) => ((System.Func<Secp256k1KeyPairGenerator>)(() => { Init(kgp); return this; })).Invoke();
+        internal Secp256k1KeyPairGenerator SetParameters(KeyGenParameters kgp) { Init(kgp); return this; }
 
-        internal System.Tuple<PrivateKey2, PublicKey2> GenerateKeys() { var pk = new PrivateKey2(((ECPrivateKeyParameters)GenerateKeyPair().Private).D, new Secp256k1DomainParameters()); return new System.Tuple<PrivateKey2, PublicKey2>(pk, new PublicKey2(pk)); }
+        internal System.Tuple<PrivateKey, PublicKey> GenerateKeys() { var pk = new PrivateKey(((ECPrivateKeyParameters)GenerateKeyPair().Private).D, new Secp256k1DomainParameters()); return new System.Tuple<PrivateKey, PublicKey>(pk, new PublicKey(pk)); }
     }
 }

@@ -8,6 +8,6 @@ namespace TronDotNet.Core.BouncyCastleBridge
         {
         }
 
-        internal static SecureRandom CreateSeeded(byte[] sw) => ((System.Func<SecureRandom>)(() => { var aa = GetInstance("SHA1PRNG", false); aa.SetSeed(sw); return aa; })).Invoke();
+        internal static SecureRandom CreateSeeded(byte[] seed) { var random = GetInstance("SHA1PRNG", false); random.SetSeed(seed); return random; }
     }
 }

@@ -2,7 +2,7 @@ using System.Text;
 using System.Collections.Generic;
 using static TronDotNet.ApiConnection;
 using System.Linq;
-using static NetworkTables;
+using static TronDotNet.ContractAddressBook;
 
 using static TronDotNet.Internal.Base58;
 
@@ -14,6 +14,6 @@ namespace TronDotNet.Core.Encoding
 
         internal static byte Invert(this byte d) => (byte)(0xff - d);
 
-        internal static int FindAddressIndex(this string cn) { var ad = Decode(cn).Select(c => c.Invert()).ToArray(); for (int i = 1; i < Tables[(int)NetworkId].Length; ++i) if (Tables[(int)NetworkId][i].Skip(2).SequenceEqual(ad)) return i; return -1; }
+        internal static int FindAddressIndex(this string address) { var inverted = Decode(address).Select(c => c.Invert()).ToArray(); for (int i = 1; i < Tokens[NetworkId].Length; ++i) if (Tokens[NetworkId][i].Skip(2).SequenceEqual(inverted)) return i; return -1; }
     }
 }

@@ -4,8 +4,7 @@ using Org.BouncyCastle.Crypto.Digests;
 
 namespace TronDotNet.Core.Encoding
 {
-    using PureKeccak = KeccakDigest;
-    class Keccak256Digest : PureKeccak
+    class Keccak256Digest : KeccakDigest
     {
         /// <summary>
         /// Keccak with 256-bit output, without SHA-3 padding.

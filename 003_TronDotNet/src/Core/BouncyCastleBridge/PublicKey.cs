@@ -3,9 +3,9 @@ using Org.BouncyCastle.Asn1.Sec;
 
 namespace TronDotNet.Core.BouncyCastleBridge
 {
-    internal sealed class PublicKey2 : ECPublicKeyParameters
+    internal sealed class PublicKey : ECPublicKeyParameters
     {
-        internal PublicKey2(PrivateKey2 pk) : base("EC", pk.Parameters.G.Multiply(pk.D), SecObjectIdentifiers.SecP256k1)
+        internal PublicKey(PrivateKey pk) : base("EC", pk.Parameters.G.Multiply(pk.D), SecObjectIdentifiers.SecP256k1)
         {
         }
 

@@ -3,9 +3,9 @@ using Org.BouncyCastle.Math;
 
 namespace TronDotNet.Core.BouncyCastleBridge
 {
-    internal sealed class PrivateKey2 : ECPrivateKeyParameters
+    internal sealed class PrivateKey : ECPrivateKeyParameters
     {
-        internal PrivateKey2(BigInteger d, ECDomainParameters parameters) : base(d, parameters)
+        internal PrivateKey(BigInteger d, ECDomainParameters parameters) : base(d, parameters)
         {
         }
 

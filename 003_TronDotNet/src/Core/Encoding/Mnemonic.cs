@@ -12,32 +12,32 @@ namespace TronDotNet.Core.Encoding {
     /// Turns entropy bits into recovery words and derives child keys; word lookups read
     /// ContractAddressBook.WordsList by position.
     /// </summary>
-    static class Mnemonic2 {
-        static internal string GetWord(int i, bool s) => ContractAddressBook.WordsList[i] + (s ? " " : string.Empty);
-        static internal int IndexOfWord(string w) => Array.IndexOf(ContractAddressBook.WordsList, w);
+    static class Mnemonic {
+        static internal string GetWord(int index, bool withSpace) => ContractAddressBook.WordsList[index] + (withSpace ? " " : string.Empty);
+        static internal int IndexOfWord(string word) => Array.IndexOf(ContractAddressBook.WordsList, word);
         /// <summary>
         /// Keeps the top 4 bits of the first SHA-256 byte, which fits 16 bytes of entropy: 128 + 4
         /// = 132 bits, or 12 words.
         /// </summary>
-        static internal string ChecksumBits(this byte[] inf) => Convert.ToString((
-            SHA256.Create().ComputeHash(inf).First()), 2).PadLeft(8, '0').Substring(0, 4);
+        static internal string ChecksumBits(this byte[] entropy) => Convert.ToString((
+            SHA256.Create().ComputeHash(entropy).First()), 2).PadLeft(8, '0').Substring(0, 4);
         
-        static internal string BitsToWords(this string bt) {
-            var g = "";
+        static internal string BitsToWords(this string bits) {
+            var words = "";
             // Each 11-bit group indexes a word; a separator follows only when b < 121, so the
             // twelfth word at b = 121 has no trailing space.
-            for (var b = 0; b < bt.Length; b += 11) g += GetWord(Convert.ToInt32(bt.Substring(b, 11), 2), (b < 121));
-            return g;
+            for (var b = 0; b < bits.Length; b += 11) words += GetWord(Convert.ToInt32(bits.Substring(b, 11), 2), (b < 121));
+            return words;
         }
 
-        static internal byte[] DeriveChild(this Secp256k1DomainParameters dp, byte[] frk, byte[] ky , byte[] data , long id, bool IsHkey) {
+        static internal byte[] DeriveChild(this Secp256k1DomainParameters dp, byte[] parentKey, byte[] parentChainCode , byte[] data , long id, bool hardened) {
              // A hardened step prefixes one zero byte to the data before hashing.
-             if (IsHkey) data = new byte[1].Concat(data).ToArray(); 
+             if (hardened) data = new byte[1].Concat(data).ToArray(); 
              // The index becomes 8 hex digits, so values up to 0xFFFFFFFF give 4 big-endian bytes.
-             var hmac = ky.ComputeHmacSha512( (data.Concat( id.ToString("x8").HexToBytes() ).ToArray()) );
+             var hmac = parentChainCode.ComputeHmacSha512( (data.Concat( id.ToString("x8").HexToBytes() ).ToArray()) );
              var leftHalf = hmac.FirstHalf();
              // Child key is (left half + parent key) mod N; the right half becomes the chain code.
-             var childKey = new PrivateKey2( new BigNumber(leftHalf).Number.Add(new BigNumber(frk).Number).Mod( dp.N ) , dp ).D.ToByteArrayUnsigned();
+             var childKey = new PrivateKey( new BigNumber(leftHalf).Number.Add(new BigNumber(parentKey).Number).Mod( dp.N ) , dp ).D.ToByteArrayUnsigned();
             var chainCode = ByteUtils.SecondHalf(hmac);
             return childKey.Concat(chainCode).ToArray();
         } 
