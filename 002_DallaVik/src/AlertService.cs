@@ -153,7 +153,7 @@ public class AlertService : IAlertService, IDisposable
         // During shutdown the pipeline cancels the token while an alert tick may still be mid-flight, and StopAsync
         // must not throw (that hangs the queue). Alert side effects are best-effort.
         if (_notifier != null) try { await _notifier.SendMessageAsync(text); } catch (Exception ex) { log?.Error("Telegram send failed: " + ex.Message); }
-    }//SendTelegramAlert
+    }//SendTelegramMessageAsync
 
     public async Task<string> Unsubscribe(AbstractAlert abstractAlert, bool full)
     {
@@ -197,8 +197,7 @@ public class AlertService : IAlertService, IDisposable
     public async Task<int> AddAlert(AbstractAlert abstractAlert)
     {
         if (!AlertsEnabled) return 0;
-        var retVal = _data.AddAlert(abstractAlert);
-        return retVal;
+        return _data.AddAlert(abstractAlert);
     }
 
     public List<AbstractAlert> GetWorkingAlerts()
@@ -237,7 +236,7 @@ public class AlertService : IAlertService, IDisposable
             await cryptoService.LoadFuturesData(positions);
             await cryptoService.LoadSpotData(positions);
         }//if
-    }//if
+    }//ReSubscribeAll
 
     public void Dispose()
     {

@@ -50,16 +50,16 @@ public class CryptoPosManager : PositionsManagerBase
     {
         // A fresh dictionary is filled with futures and then spot positions, and swapped in under
         // Sync, so readers never see a half-filled set.
-        ConcurrentDictionary<long, PositionInfo> menPositions = new ConcurrentDictionary<long, PositionInfo>();
-        cryptoService.LoadFuturesData(menPositions).GetAwaiter().GetResult();
-        cryptoService.LoadSpotData(menPositions).GetAwaiter().GetResult();
-        using (Sync.EnterScope()) Positions = menPositions;
+        ConcurrentDictionary<long, PositionInfo> newPositions = new ConcurrentDictionary<long, PositionInfo>();
+        cryptoService.LoadFuturesData(newPositions).GetAwaiter().GetResult();
+        cryptoService.LoadSpotData(newPositions).GetAwaiter().GetResult();
+        using (Sync.EnterScope()) Positions = newPositions;
         var result = base.GetAllPositions();
         // Every call also resubscribes the stored alerts, including retired ones; the returned
         // list is ignored.
         alertService?.SubscribeDataAlerts(true);
         return result;
-    }//GetAllPositionsAsObjects
+    }//GetAllPositions
 
     public override List<PositionInfo> GetPositions4Adviser(long adviserId, string symbol, long account)
     {
@@ -106,7 +106,7 @@ public class CryptoPosManager : PositionsManagerBase
 
     public override void RemovePosition(long ticket)
     {
-    }//ClearPositions
+    }//RemovePosition
 
 
 }//class CryptoPosManager

@@ -287,8 +287,8 @@ namespace DallaVik
                         // signed quantity.
                         pos.Lots = Math.Abs(Convert.ToDouble(p.CurrentQuantity));
                         pos.Symbol = p.Symbol;
-                        // 0 = long, 1 = short. A zero quantity counts as short.
-                        pos.Type = p.CurrentQuantity > 0 ? 0 : 1;
+                        // Buy for long, Sell for short. A zero quantity counts as short.
+                        pos.Type = p.CurrentQuantity > 0 ? (long)OrderTypeEnum.Buy : (long)OrderTypeEnum.Sell;
                         pos.Ticket = tickets.Next();
                         pos.Profit = Convert.ToDouble(p.UnrealizedPnl);
                         pos.Openprice = Convert.ToDouble(p.AverageEntryPrice);
@@ -318,7 +318,7 @@ namespace DallaVik
                         pos.Symbol = p.Symbol;
                         pos.Type = (int)p.Side;
                         pos.Ticket = tickets.Next();
-                        pos.Role = KuCointFuturesOrder2String(p);
+                        pos.Role = KuCoinFuturesOrder2String(p);
                         pos.Openprice = Convert.ToDouble(p.Price);
                         // Keeps the exchange order id so the order can later be cancelled through
                         // CloseLimitOrderAsync.
@@ -351,7 +351,7 @@ namespace DallaVik
                         pos.Symbol = p.Symbol;
                         pos.Type = (int)p.Side;
                         pos.Ticket = tickets.Next();
-                        pos.Role = KuCointFuturesOrder2String(p);
+                        pos.Role = KuCoinFuturesOrder2String(p);
                         // For stop orders the trigger price stands in for the open price.
                         pos.Openprice = Convert.ToDouble(p.StopPrice);
                         AssignAccountAndAdd(_kucoinAccount, positions, pos);
@@ -390,7 +390,7 @@ namespace DallaVik
                         pos.Symbol = p.Symbol;
                         pos.Type = (int)p.Side;
                         pos.Ticket = tickets.Next();
-                        pos.Role = KuCointSpotOrder2String(p);
+                        pos.Role = KuCoinSpotOrder2String(p);
                         pos.Openprice = Convert.ToDouble(p.Price);
                         // For spot orders, Profit carries the order's notional value (quantity ×
                         // price), not a profit figure.
@@ -426,11 +426,11 @@ namespace DallaVik
             if (_kucoinClient == null) return;
 
             const bool addPos = true;
-            // Despite the name, this running total is kept in BTC: BTC balances add directly,
+            // This running total is kept in BTC: BTC balances add directly,
             // other coins add via their BTC-quoted price, and USDT amounts are divided by the BTC
             // price. Example: 0.5 BTC plus 1000 USDT at 50000 gives 0.5 + 0.02 = 0.52.
-            decimal totalValueInUSD = 0;
-            decimal totalValueInUSD24H = 0;
+            decimal totalValueInBtc = 0;
+            decimal totalValueInBtc24H = 0;
             const string baseCurrency = "BTC";
             // The three category totals are kept in dollars.
             decimal stableCoinsValueUSD = 0;
@@ -468,8 +468,8 @@ namespace DallaVik
 
                         if (balance.Asset.Equals(baseCurrency))
                         {
-                            totalValueInUSD += balance.Total;
-                            totalValueInUSD24H += balance.Total;
+                            totalValueInBtc += balance.Total;
+                            totalValueInBtc24H += balance.Total;
 
                             assetValueInUSD = balance.Total * btcTodayPrice;
                         }
@@ -479,17 +479,17 @@ namespace DallaVik
                             var ticker = await GetTickerWithCacheAsync(symbolName, TradingMode.Spot, baseCurrency, balance.Asset);
                             if (ticker != null)
                             {
-                                totalValueInUSD += ticker.Price * balance.Total;
+                                totalValueInBtc += ticker.Price * balance.Total;
                                 if (ticker.ChangePercentage.HasValue)
                                 {
                                     // Reverses the 24h change to get the price a day ago. Example:
                                     // price 0.02 at +25% gives 0.02 / 1.25 = 0.016.
                                     var yesterdayPrice = ticker.Price / (1 + ticker.ChangePercentage.Value / 100);
-                                    totalValueInUSD24H += yesterdayPrice * balance.Total;
+                                    totalValueInBtc24H += yesterdayPrice * balance.Total;
                                 }
                                 else
                                 {
-                                    totalValueInUSD24H += ticker.Price * balance.Total;
+                                    totalValueInBtc24H += ticker.Price * balance.Total;
                                 }
 
                                 // Converts BTC to dollars: BTC price × amount × BTC dollar price.
@@ -504,8 +504,8 @@ namespace DallaVik
                                     {
                                         // USDT is converted to BTC for the total and counted at
                                         // face value in dollars.
-                                        totalValueInUSD += balance.Total / btcTodayPrice;
-                                        totalValueInUSD24H += balance.Total / btcTodayPrice;
+                                        totalValueInBtc += balance.Total / btcTodayPrice;
+                                        totalValueInBtc24H += balance.Total / btcTodayPrice;
                                         assetValueInUSD = balance.Total;
                                     }
                                     else
@@ -517,15 +517,15 @@ namespace DallaVik
                                             // Dollar value divided by the BTC price gives the BTC
                                             // contribution. Example: 100 coins at 2 USDT with BTC
                                             // at 50000 give 200 / 50000 = 0.004.
-                                            totalValueInUSD += usdtTicker.Price * balance.Total / btcTodayPrice;
+                                            totalValueInBtc += usdtTicker.Price * balance.Total / btcTodayPrice;
                                             if (usdtTicker.ChangePercentage.HasValue)
                                             {
                                                 var yesterdayPrice = usdtTicker.Price / (1 + usdtTicker.ChangePercentage.Value / 100);
-                                                totalValueInUSD24H += yesterdayPrice * balance.Total / btcTodayPrice;
+                                                totalValueInBtc24H += yesterdayPrice * balance.Total / btcTodayPrice;
                                             }
                                             else
                                             {
-                                                totalValueInUSD24H += usdtTicker.Price * balance.Total / btcTodayPrice;
+                                                totalValueInBtc24H += usdtTicker.Price * balance.Total / btcTodayPrice;
                                             }
                                             assetValueInUSD = usdtTicker.Price * balance.Total;
                                         }
@@ -580,15 +580,15 @@ namespace DallaVik
                         if (_stableCoins.Contains(acc.Asset))
                         {
                             // Stablecoins at face value. These funding balances are added to the
-                            // categories only, not to totalValueInUSD or the 24h total.
-                            assetValueInUSD = Convert.ToDecimal(acc.Total);
+                            // categories only, not to totalValueInBtc or the 24h total.
+                            assetValueInUSD = acc.Total;
                             stableCoinsValueUSD += assetValueInUSD;
                         }
                         else if (acc.Asset.Equals("BTC"))
                         {
                             if (btcTodayPrice > 0)
                             {
-                                assetValueInUSD = Convert.ToDecimal(acc.Total) * btcTodayPrice;
+                                assetValueInUSD = acc.Total * btcTodayPrice;
                                 bitcoinValueUSD += assetValueInUSD;
                             }
                         }
@@ -598,7 +598,7 @@ namespace DallaVik
                             var usdtTicker = await GetTickerWithCacheAsync(symbolName, TradingMode.Spot, "USDT", acc.Asset);
                             if (usdtTicker != null)
                             {
-                                assetValueInUSD = Convert.ToDecimal(acc.Total) * usdtTicker.Price;
+                                assetValueInUSD = acc.Total * usdtTicker.Price;
                                 altcoinsValueUSD += assetValueInUSD;
                             }
                         }
@@ -630,15 +630,15 @@ namespace DallaVik
                 {
                     var (ok, newEquity, newEquity24H, newStable, newBitcoin, newAltcoins) =
                         await AddFuturesAccountWithCategoriesAsync(coin, baseCurrency, btcTodayPrice,
-                            totalValueInUSD, totalValueInUSD24H, stableCoinsValueUSD, bitcoinValueUSD, altcoinsValueUSD,
+                            totalValueInBtc, totalValueInBtc24H, stableCoinsValueUSD, bitcoinValueUSD, altcoinsValueUSD,
                             addPos, staged);
                     if (!ok)
                     {
                         _log.Error($"LoadBalances: {coin} futures account failed; keeping previous balances");
                         return;
                     }
-                    totalValueInUSD = newEquity;
-                    totalValueInUSD24H = newEquity24H;
+                    totalValueInBtc = newEquity;
+                    totalValueInBtc24H = newEquity24H;
                     stableCoinsValueUSD = newStable;
                     bitcoinValueUSD = newBitcoin;
                     altcoinsValueUSD = newAltcoins;
@@ -654,8 +654,8 @@ namespace DallaVik
             todayStat.Deals = staged.Deals;
             // Change over 24h in the BTC-denominated total. Futures equity adds the same amount to
             // both totals, so it does not affect the gain.
-            todayStat.TodayGainReal = totalValueInUSD - totalValueInUSD24H;
-            todayStat.TodayBalanceReal = totalValueInUSD;
+            todayStat.TodayGainReal = totalValueInBtc - totalValueInBtc24H;
+            todayStat.TodayBalanceReal = totalValueInBtc;
 
             var total = stableCoinsValueUSD + bitcoinValueUSD + altcoinsValueUSD;
             todayStat.BalanceStable = stableCoinsValueUSD;
@@ -699,14 +699,14 @@ namespace DallaVik
         /// </summary>
         private async Task<(bool Success, decimal NewEquity, decimal NewEquity24H, decimal NewStable, decimal NewBitcoin, decimal NewAltcoins)>
             AddFuturesAccountWithCategoriesAsync(string accountCoin, string baseCurrency, decimal btcTodayPrice,
-                decimal totalValueInUSD, decimal totalValueInUSD24H,
+                decimal totalValueInBtc, decimal totalValueInBtc24H,
                 decimal stableCoinsValueUSD, decimal bitcoinValueUSD, decimal altcoinsValueUSD,
                 bool addPos, TodayStat todayStat)
         {
-            var orderBalanceResponse = await _kucoinClient.FuturesApi.Account.GetAccountOverviewAsync(accountCoin);
-            if (orderBalanceResponse.Success)
+            var accountOverviewResponse = await _kucoinClient.FuturesApi.Account.GetAccountOverviewAsync(accountCoin);
+            if (accountOverviewResponse.Success)
             {
-                var accountOverview = orderBalanceResponse.Data;
+                var accountOverview = accountOverviewResponse.Data;
                 decimal futuresValueUSD = 0;
 
                 // A non-BTC account whose value has to be converted into BTC for the totals.
@@ -723,19 +723,19 @@ namespace DallaVik
                             assetPrice = ticker.Price;
                             // Equity is added equally to today's and yesterday's totals, so
                             // futures equity never shows up as a daily gain.
-                            totalValueInUSD += assetPrice * accountOverview.AccountEquity / btcTodayPrice;
-                            totalValueInUSD24H += assetPrice * accountOverview.AccountEquity / btcTodayPrice;
+                            totalValueInBtc += assetPrice * accountOverview.AccountEquity / btcTodayPrice;
+                            totalValueInBtc24H += assetPrice * accountOverview.AccountEquity / btcTodayPrice;
 
                             // A missing USDT ticker leaves this account's contribution at 0, but
                             // the call still counts as a success.
-                            futuresValueUSD += assetPrice * Convert.ToDecimal(accountOverview.AccountEquity);
+                            futuresValueUSD += assetPrice * accountOverview.AccountEquity;
                         }
                     }
                     else
                     {
-                        totalValueInUSD += accountOverview.AccountEquity / btcTodayPrice;
-                        totalValueInUSD24H += accountOverview.AccountEquity / btcTodayPrice;
-                        futuresValueUSD += Convert.ToDecimal(accountOverview.AccountEquity);
+                        totalValueInBtc += accountOverview.AccountEquity / btcTodayPrice;
+                        totalValueInBtc24H += accountOverview.AccountEquity / btcTodayPrice;
+                        futuresValueUSD += accountOverview.AccountEquity;
                     }
                 }
                 else
@@ -745,13 +745,13 @@ namespace DallaVik
                     // BTC-denominated total.
                     if (accountOverview.Asset.Equals("USDT") || accountCoin.Equals(baseCurrency))
                     {
-                        totalValueInUSD += accountOverview.AccountEquity;
-                        totalValueInUSD24H += accountOverview.AccountEquity;
+                        totalValueInBtc += accountOverview.AccountEquity;
+                        totalValueInBtc24H += accountOverview.AccountEquity;
 
                         if (accountOverview.Asset.Equals("USDT"))
-                            futuresValueUSD += Convert.ToDecimal(accountOverview.AccountEquity);
+                            futuresValueUSD += accountOverview.AccountEquity;
                         else if (accountCoin.Equals("BTC") && btcTodayPrice > 0)
-                            futuresValueUSD += Convert.ToDecimal(accountOverview.AccountEquity) * btcTodayPrice;
+                            futuresValueUSD += accountOverview.AccountEquity * btcTodayPrice;
                     }
                 }
 
@@ -777,10 +777,10 @@ namespace DallaVik
             else
             {
                 _hitTheApiLimit = true;
-                _log.Error(orderBalanceResponse?.Error?.Message);
-                return (false, totalValueInUSD, totalValueInUSD24H, stableCoinsValueUSD, bitcoinValueUSD, altcoinsValueUSD);
+                _log.Error(accountOverviewResponse?.Error?.Message);
+                return (false, totalValueInBtc, totalValueInBtc24H, stableCoinsValueUSD, bitcoinValueUSD, altcoinsValueUSD);
             }
-            return (true, totalValueInUSD, totalValueInUSD24H, stableCoinsValueUSD, bitcoinValueUSD, altcoinsValueUSD);
+            return (true, totalValueInBtc, totalValueInBtc24H, stableCoinsValueUSD, bitcoinValueUSD, altcoinsValueUSD);
         }
 
         /// <summary>
@@ -803,7 +803,7 @@ namespace DallaVik
         /// Maps a futures order type to a position role string. A market order that closes a
         /// position counts as a pending stop-market; other market orders count as regular.
         /// </summary>
-        private string KuCointFuturesOrder2String(KucoinFuturesOrder p)
+        private string KuCoinFuturesOrder2String(KucoinFuturesOrder p)
         {
             return p.Type switch
             {
@@ -816,7 +816,7 @@ namespace DallaVik
             };
         }
 
-        private string KuCointSpotOrder2String(KucoinOrder p)
+        private string KuCoinSpotOrder2String(KucoinOrder p)
         {
             return p.Type switch
             {
@@ -845,18 +845,18 @@ namespace DallaVik
             try
             {
                 // Get Spot account balance
-                var fundingBalancesResponse = await _kucoinClient.SpotApi.SharedClient.GetBalancesAsync(new GetBalancesRequest { AccountType = SharedAccountType.Spot });
-                if (fundingBalancesResponse.Success)
+                var spotBalancesResponse = await _kucoinClient.SpotApi.SharedClient.GetBalancesAsync(new GetBalancesRequest { AccountType = SharedAccountType.Spot });
+                if (spotBalancesResponse.Success)
                 {
-                    var fundingBalance = fundingBalancesResponse.Data.FirstOrDefault(b => b.Asset.Equals(tokenSymbol, StringComparison.OrdinalIgnoreCase));
-                    if (fundingBalance != null)
+                    var spotBalance = spotBalancesResponse.Data.FirstOrDefault(b => b.Asset.Equals(tokenSymbol, StringComparison.OrdinalIgnoreCase));
+                    if (spotBalance != null)
                     {
-                        totalBalance += fundingBalance.Total;
+                        totalBalance += spotBalance.Total;
                     }
                 }
                 else
                 {
-                    _log?.Error($"GetTokenTotalBalanceAsync Spot: {fundingBalancesResponse?.Error?.Message}");
+                    _log?.Error($"GetTokenTotalBalanceAsync Spot: {spotBalancesResponse?.Error?.Message}");
                 }
 
                 // Get Main account balance

@@ -104,8 +104,7 @@ namespace DallaVik
 				ILoggerFactory loggerFactory = ctx.ResolveOptional<ILoggerFactory>() ?? NullLoggerFactory.Instance;
 				return new MapperConfiguration(cfg =>
 				{
-					var profile = new MappingProfile();
-					cfg.AddProfile(profile);
+					cfg.AddProfile(new MappingProfile());
 				}, loggerFactory);
 			}).SingleInstance();
 

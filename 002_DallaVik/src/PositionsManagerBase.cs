@@ -394,8 +394,6 @@ namespace DallaVik
             public bool Any => Inserted.Count > 0 || Updated.Count > 0 || Removed.Count > 0;
         }
 
-        // ---------- change-set publication ----------
-
         /// <summary>
         /// Broadcast each change, then, when requested, persist under the persist gate so flushes never overlap;
         /// persistence failures are logged.

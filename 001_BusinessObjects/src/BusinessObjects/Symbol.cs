@@ -12,10 +12,7 @@ public class Symbol : Idable
 
 	public virtual bool Retired { get; set; }
 
-	/// <summary>
-	/// Declared with new, so code typed as Idable sees the base Id.
-	/// </summary>
-	public virtual new int Id { get; set; }
+	public virtual int Id { get; set; }
 
 	public virtual string? ContractAddress { get; set; }
 

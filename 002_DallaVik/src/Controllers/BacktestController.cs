@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using Autofac;
 using BusinessLogic.Services.Backtest;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
@@ -19,16 +20,16 @@ namespace DallaVik.Controllers
     public class BacktestController : BaseController
     {
         private static IBacktestDecisionCache Cache =>
-            Autofac.ResolutionExtensions.Resolve<IBacktestDecisionCache>(Program.Container);
+            Program.Container.Resolve<IBacktestDecisionCache>();
 
         private static IBacktestImportService Runs =>
-            Autofac.ResolutionExtensions.Resolve<IBacktestImportService>(Program.Container);
+            Program.Container.Resolve<IBacktestImportService>();
 
         private static IBacktestMonteCarloService MonteCarlo =>
-            Autofac.ResolutionExtensions.Resolve<IBacktestMonteCarloService>(Program.Container);
+            Program.Container.Resolve<IBacktestMonteCarloService>();
 
         private static IWalkForwardService WalkForward =>
-            Autofac.ResolutionExtensions.Resolve<IWalkForwardService>(Program.Container);
+            Program.Container.Resolve<IWalkForwardService>();
 
         // GET api/backtest/engines -- the known strategy engines with their version, description,
         // timeframe and parameters.
@@ -164,7 +165,7 @@ namespace DallaVik.Controllers
         public IActionResult GetWalkForward(string wfId)
         {
             var dto = WalkForward.Get(wfId);
-            return dto == null ? (IActionResult)NotFound() : Ok(dto);
+            return dto == null ? NotFound() : Ok(dto);
         }
 
         // import body — the run folder to import.

@@ -1,3 +1,4 @@
+using Autofac;
 using BusinessLogic.Services;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
@@ -11,12 +12,8 @@ namespace DallaVik.Controllers
   [Route("api/[controller]")]
   public class UpdateController : BaseController
   {
-    /// <summary>
-    /// Resolve is called as a static extension method directly, which is equivalent to
-    /// Program.Container.Resolve.
-    /// </summary>
     private static UpdateCheckService Service =>
-      Autofac.ResolutionExtensions.Resolve<UpdateCheckService>(Program.Container);
+      Program.Container.Resolve<UpdateCheckService>();
 
     // GET /api/update/status — current update-check state.
     [HttpGet("status")]

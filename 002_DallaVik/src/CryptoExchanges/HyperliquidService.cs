@@ -110,7 +110,7 @@ namespace DallaVik.CryptoExchanges
             {
                 // The first account whose description contains "Hyperliquid", in any case, is
                 // taken; if several match, the rest are ignored.
-                _account = (_xtrade.GetObjects(EntitiesEnum.Account, false) as IEnumerable<object>)?
+                _account = _xtrade.GetObjects(EntitiesEnum.Account, false)?
                     .OfType<Account>()
                     .FirstOrDefault(a => a.Description?.Contains("Hyperliquid", StringComparison.OrdinalIgnoreCase) == true);
             }
@@ -188,13 +188,13 @@ namespace DallaVik.CryptoExchanges
                         var position = assetPosition.Position;
                         // A missing position or a zero quantity is skipped, which also keeps the
                         // CurrentPrice division below from dividing by zero.
-                        decimal? quantity = position?.PositionQuantity ?? 0;
+                        var quantity = position?.PositionQuantity ?? 0;
                         if (position is null || quantity == 0)
                             continue;
 
                         // Lots holds the absolute size while Value keeps the sign; for example,
                         // -2.5 gives Lots 2.5, Type Sell and Value -2.5.
-                        var qty = Math.Abs((decimal)quantity);
+                        var qty = Math.Abs(quantity);
                         // Side: positive quantity = long, negative = short
                         PositionInfo pos = new PositionInfo
                         {
@@ -206,7 +206,7 @@ namespace DallaVik.CryptoExchanges
                             Openprice  = (double)(position.AverageEntryPrice ?? 0),
                             CurrentPrice = (double)((position.PositionValue ?? 0) / qty),
                             Role       = "RegularTrail",
-                            Value      = (double)(decimal)quantity,          // sign-preserved for direction detection
+                            Value      = (double)quantity,          // sign-preserved for direction detection
                             IsCrossMargin = position.Leverage?.MarginType != MarginType.Isolated,
                             Leverage      = position.Leverage?.Value ?? 0,
                         };
@@ -363,19 +363,19 @@ namespace DallaVik.CryptoExchanges
                 var perpResult = await client.FuturesApi.Account.GetAccountInfoAsync(wallet);
                 if (perpResult.Success)
                 {
-                    Decimal perpusdValue = perpResult.Data.MarginSummary?.AccountValue ?? 0m;
-                    if (perpusdValue > MinBalanceThreshold)
+                    decimal perpUsdValue = perpResult.Data.MarginSummary?.AccountValue ?? 0m;
+                    if (perpUsdValue > MinBalanceThreshold)
                     {
                         // The perp account value is already in USD and is counted as a stablecoin
                         // holding.
-                        stableUsd += perpusdValue;
+                        stableUsd += perpUsdValue;
                         AddDeal(staged, new DealInfo
                         {   // Add the perp balance to the bookkeeping
                             Symbol = "USDC-perp",
-                            Lots   = (double)perpusdValue,
+                            Lots   = (double)perpUsdValue,
                             Ticket = tickets.Next(),
                             Type   = 1,
-                            Profit = (double)perpusdValue
+                            Profit = (double)perpUsdValue
                         });
                     }
                 }
